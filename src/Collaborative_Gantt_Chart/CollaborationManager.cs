@@ -13,8 +13,9 @@ using AlveTra.PseudoInteractions;
 using AlveTra.Utility;
 using Microsoft.AspNet.SignalR.Client;
 using Newtonsoft.Json;
-using static Velvario.MPPPCL.Mpp;
-using static Velvario.MPPPCL.support.CopyPasteCutDelete;
+using Velvario.MPPPCL.Mpp;
+using Task = System.Threading.Tasks.Task;
+using Velvario.MPPPCL.support.CopyPasteCutDelete;
 using static Velvario.MPPPCL.support.SharedMPPFieldTypes.SharedMPPFieldUtils;
 
 namespace AlveTra.Collaborative_Gantt_Chart

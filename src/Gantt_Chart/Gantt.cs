@@ -1,5 +1,6 @@
 using Velvario.MPPPCL.Support.Collections;
 using Velvario.MPPPCL.Mpp;
+using AlveTra.PseudoDrawing;
 using System;
 
 namespace AlveTra.Gantt_Chart

@@ -3,6 +3,7 @@ using System;
 using Velvario.MPPPCL;
 using Velvario.MPPPCL.Resources;
 using Velvario.MPPPCL.Support.Collections;
+using Mpp = Velvario.MPPPCL.Mpp;
 
 using AlveTra;
 using AlveTra.PseudoDrawing;

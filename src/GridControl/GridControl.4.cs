@@ -865,7 +865,7 @@ public partial class GridControl : Screens.UserControl {
         }
 
         if (SelectedRows != null && SelectedRows.Count > 0) {
-            int curColumnI = TColumns.IndexOf(FocusedCell.PColumn);
+            int curColumnIndex = TColumns.IndexOf(FocusedCell.PColumn);
             ArrayList rows = new ArrayList();
 
             foreach (TRow row in SelectedRows) {
@@ -893,10 +893,10 @@ public partial class GridControl : Screens.UserControl {
             TCell result;
 
             if (resI < 0) {
-                result = TRows[TRows.Count - 1].Cells[curColumnI] as TCell;
+                result = TRows[TRows.Count - 1].Cells[curColumnIndex] as TCell;
             }
             else {
-                result = TRows[GetIndexForVisibleIndex(resI)].Cells[curColumnI] as TCell;
+                result = TRows[GetIndexForVisibleIndex(resI)].Cells[curColumnIndex] as TCell;
             }
 
             FocusedCell = null; // for SelectCell

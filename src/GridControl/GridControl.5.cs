@@ -13,7 +13,6 @@ using AlveTra.Dialogs.AdvancedTimeline;
 using AlveTra.Dialogs.Resource_Assignments;
 using AlveTra.GridControl.Support;
 using AlveTra.Screens;
-using AlveTra.Timescale;
 using CollaborationService.Shared.Models;
 using CollaborationService.Shared.Operations;
 using System;

@@ -753,7 +753,6 @@ namespace AlveTra.GridControl
 
 		public delegate void RowBeforeExpandDelegate(int Index);
 
-        public delegate void DelegateNumberOfRowsForRowChanged(int RowRealIndex, int NewNumberOfRows);
 
     }
 

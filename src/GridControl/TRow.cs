@@ -7,6 +7,7 @@ using Velvario.MPPPCL.Mpp;
 using System.Collections;
 using AlveTra;
 using Velvario.MPPPCL.Support.Collections;
+using ArrayList = Velvario.MPPPCL.Support.Collections.ArrayList;
 
 namespace AlveTra.GridControl
 {
