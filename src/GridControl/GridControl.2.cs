@@ -478,7 +478,7 @@ namespace AlveTra.GridControl
             }
         }
 
-        protected void OnMouseWheel(MouseEventArgs e) {
+        protected override void OnMouseWheel(MouseEventArgs e) {
         }
 
         // User actions when double clicking a cell

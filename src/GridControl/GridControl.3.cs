@@ -684,7 +684,7 @@ namespace AlveTra.GridControl
             DeleteUsingDeleteManager(m_SelectedCellsBitMatrix);
         }
 
-        protected void OnMouseLeave(EventArgs e)
+        protected override void OnMouseLeave(EventArgs e)
         {
             if (Resizing)
             {
@@ -709,13 +709,13 @@ namespace AlveTra.GridControl
             Cursor = PseudoInteractions.Cursors.Default;
         }
 
-        protected void OnKeyDown(KeyEventArgs e)
+        protected override void OnKeyDown(KeyEventArgs e)
         {
             KeyControl = e.Control;
             KeyShift = e.Shift;
         }
 
-        protected void OnKeyUp(KeyEventArgs e)
+        protected override void OnKeyUp(KeyEventArgs e)
         {
             KeyControl = false;
             KeyShift = false;

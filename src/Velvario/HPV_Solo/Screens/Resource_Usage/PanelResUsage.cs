@@ -18,7 +18,7 @@ namespace Velvario.HPV_Solo.Screens.Resource_Usage
         {
         }
 
-        protected void OnPaintBackground(PaintEventArgs pevent)
+        protected override void OnPaintBackground(PaintEventArgs pevent)
         {
         }
 
@@ -26,7 +26,7 @@ namespace Velvario.HPV_Solo.Screens.Resource_Usage
         {
         }
 
-        protected void OnPaint(PaintEventArgs pevent)
+        protected override void OnPaint(PaintEventArgs pevent)
         {
             if (resUsage != null)
             {
@@ -58,7 +58,7 @@ namespace Velvario.HPV_Solo.Screens.Resource_Usage
             this.Invalidate(true);
         }
 
-        protected void OnMouseUp(MouseEventArgs e)
+        protected override void OnMouseUp(MouseEventArgs e)
         {
             panelMouseY = e.Y;
         }
