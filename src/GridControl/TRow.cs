@@ -773,11 +773,11 @@ namespace AlveTra.GridControl
             }
         }
         /// <summary>
-        /// Adds a root row for the value, with cells built from the current columns.
+        /// Adds a row, or a root row for a value, with cells built from the current columns.
         /// </summary>
         public void Add(Object _Value)
         {
-            base.Add(new TRow(ParentGrid, _Value, mColumns.GetList(), null, null));
+            base.Add(_Value as TRow ?? new TRow(ParentGrid, _Value, mColumns.GetList(), null, null));
         }
         public ArrayList GetListClone()
         {

@@ -16,7 +16,7 @@ namespace AlveTra.PseudoDrawing
 
         Graphics(System.Drawing.Image image) : this(System.Drawing.Graphics.FromImage(image)) { ownImage = image; }
 
-        public static Graphics FromImage(Image image) { return new Graphics(image.Native); }
+        public static Graphics FromImage(Image image) { return new Graphics(System.Drawing.Graphics.FromImage(image.Native)); }
 
         public void Dispose()
         {

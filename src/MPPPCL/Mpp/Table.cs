@@ -53,8 +53,8 @@ namespace Velvario.MPPPCL.Mpp
                 Add((int)MppTask.FieldType.Indicators, 4);
                 Add((int)MppTask.FieldType.Name, 26);
                 Add((int)MppTask.FieldType.Duration, 10, 3);
-                Add((int)MppTask.FieldType.Start, 14, 3);
-                Add((int)MppTask.FieldType.Finish, 14, 3);
+                Add((int)MppTask.FieldType.Start, 16, 3);
+                Add((int)MppTask.FieldType.Finish, 16, 3);
                 Add((int)MppTask.FieldType.Predecessors, 12);
                 Add((int)MppTask.FieldType.ResourceNames, 20);
             }
