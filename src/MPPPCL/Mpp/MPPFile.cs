@@ -403,7 +403,7 @@ namespace Velvario.MPPPCL.Mpp
                 foreach (var link in t.PredecessorLinks)
                 {
                     var pred = link.RelTask;
-                    if (pred.IsNull)
+                    if (pred.IsNull || IsAncestor(pred, task) || IsAncestor(task, pred))
                         continue;
                     switch (link.Type)
                     {
@@ -432,6 +432,17 @@ namespace Velvario.MPPPCL.Mpp
         }
 
         static DateTime Later(DateTime a, DateTime b) { return a > b ? a : b; }
+
+        /// <summary>
+        /// Whether summary is above task in the outline: a link between them places neither.
+        /// </summary>
+        static bool IsAncestor(Task summary, Task task)
+        {
+            for (Task t = task.Parent; t != null; t = t.Parent)
+                if (t == summary)
+                    return true;
+            return false;
+        }
 
         void RollUp(Task summary)
         {

@@ -411,7 +411,7 @@ namespace Velvario.MPPPCL.Mpp
         public bool IndentTasks(List<Task> tasks, int levels)
         {
             bool changed = false;
-            foreach (var task in tasks.Where(t => t.UniqueID != 0).OrderBy(t => mFile.AllTasks.IndexOf(t)))
+            foreach (var task in Tops(tasks))
             {
                 int i = mFile.AllTasks.IndexOf(task);
                 if (i <= 1)
@@ -434,7 +434,7 @@ namespace Velvario.MPPPCL.Mpp
         public bool OutdentTasks(List<Task> tasks, int levels)
         {
             bool changed = false;
-            foreach (var task in tasks.Where(t => t.UniqueID != 0).OrderBy(t => mFile.AllTasks.IndexOf(t)))
+            foreach (var task in Tops(tasks))
                 changed |= Shift(task, Math.Max(1, task.OutlineLevel - levels) - task.OutlineLevel);
             if (changed)
             {
@@ -442,6 +442,21 @@ namespace Velvario.MPPPCL.Mpp
                 Fill(mFile, Name);
             }
             return changed;
+        }
+
+        /// <summary>
+        /// The tasks, in outline order, without those that move with a summary task among them.
+        /// </summary>
+        List<Task> Tops(List<Task> tasks)
+        {
+            var set = new HashSet<Task>(tasks);
+            return tasks.Where(t => t.UniqueID != 0 && !Ancestors(t).Any(set.Contains)).OrderBy(t => mFile.AllTasks.IndexOf(t)).ToList();
+        }
+
+        static IEnumerable<Task> Ancestors(Task task)
+        {
+            for (Task t = task.Parent; t != null; t = t.Parent)
+                yield return t;
         }
 
         bool Shift(Task task, int delta)
