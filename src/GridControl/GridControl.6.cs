@@ -219,7 +219,7 @@ namespace AlveTra.GridControl
                         int width2 = TColumns[i].Width;
                         // Within 2 pixels on either side of a border the result is Resize. A click
                         // inside a selected column gives Move, and inside an unselected one gives
-                        // Cross. When a right edge is followed by a zero-width column, the result
+                        // Down. When a right edge is followed by a zero-width column, the result
                         // is Show, so a hidden column can be revealed.
                         if (x <= width + 2)
                         {
@@ -227,7 +227,7 @@ namespace AlveTra.GridControl
                         }
                         else if (x < width + width2 - 2)
                         {
-                            columnAction = ((!TColumns[i].Selected) ? ColumnAction.Cross : ColumnAction.Move);
+                            columnAction = ((!TColumns[i].Selected) ? ColumnAction.Down : ColumnAction.Move);
                         }
                         else if (x < width + width2)
                         {

@@ -24,6 +24,7 @@ namespace Program.Tests
             Screen.Size = new Size(1000, 500);
             Grid.Size = new Size(600, 500);
             Grid.ShowMessageBox = (text, caption) => Messages.Add(text);
+            Grid.NativeFocused = () => true;
             Grid.OnShowEditControl = (cell, key) => Editor = key != 0 ? ((char)key).ToString() : cell.Text;
             Grid.ExistEditControl = () => Editor != null;
             Grid.GetTextEditControl = () => Editor;
@@ -45,6 +46,17 @@ namespace Program.Tests
             Grid.OnKeyPress(new KeyPressEventArgs(text[0]));
             Editor = text;
             Grid.EditControl_KeyDown(null, new KeyEventArgs(key));
+        }
+
+        /// <summary>
+        /// Presses keys on the grid as the window passes them.
+        /// </summary>
+        public bool Press(Keys keys)
+        {
+            Grid.PerformKeyDown(new KeyEventArgs(keys));
+            bool handled = Grid.ProcessKey(keys);
+            Grid.PerformKeyUp(new KeyEventArgs(keys));
+            return handled;
         }
 
         /// <summary>
