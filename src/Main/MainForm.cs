@@ -70,6 +70,7 @@ namespace AlveTra.Main
                     : new ScreenView(screen, ((SGanttChart)screen).ganttControl, ((SGanttChart)screen).ganttControl.hScrollBar);
                 views[screen] = view;
                 WireGrid(screen.gridControl);
+                GridMenus.Wire(screen.gridControl, view.GridHost);
             }
             content.Controls.Clear();
             content.Controls.Add(view);

@@ -47,6 +47,6 @@ namespace AlveTra.PseudoDrawing
 
     public static class XPTheme
     {
-        public static Color SystemColors_CellBackground { get { return Color.White; } }
+        public static Color SystemColors_CellBackground { get { return Color.FromArgb(232, 240, 250); } }
     }
 }

@@ -15,12 +15,12 @@ namespace Velvario.MPPPCL.Mpp
 
     /// <summary>
     /// The kind of screen a view is shown on; names that the code writes for one screen are
-    /// aliases of one value.
+    /// aliases of one value (Project: the project's task screen, the Gantt Chart).
     /// </summary>
     public enum ScreenTypes
     {
         Unknown = 0,
-        Gantt = 1, GanttChart = Gantt, GanttChartScreen = Gantt,
+        Gantt = 1, GanttChart = Gantt, GanttChartScreen = Gantt, Project = Gantt,
         TaskUsage = 2,
         TeamPlanner = 3,
         AssignmentSplit = 4,
@@ -34,7 +34,6 @@ namespace Velvario.MPPPCL.Mpp
         Risk = 12, RisksScreen = Risk,
         TimephasedWork = 13,
         TimephasedCost = 14,
-        Project = 15,
         Work2 = 16,
         STTimevector = 17,
         ProjectOutlineScreen = 18,
