@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using AlveTra.Gantt_Chart;
 using AlveTra.Screens;
@@ -49,9 +50,10 @@ namespace AlveTra.Main
             bool placed = false;
             Resize += (s, e) =>
             {
-                if (!placed && split.Width > GridWidth + 100)
+                int gridWidth = Math.Min(GridWidth, screen.gridControl.TColumns.Cast<AlveTra.GridControl.TColumn>().Sum(c => c.Width) + 4);
+                if (!placed && split.Width > gridWidth + 100)
                 {
-                    split.SplitterDistance = GridWidth;
+                    split.SplitterDistance = gridWidth;
                     placed = true;
                 }
                 screen.ScrollRangeUpdate();
@@ -60,7 +62,7 @@ namespace AlveTra.Main
         }
 
         /// <summary>
-        /// The grid's first width: its first columns up to the Start column.
+        /// The widest the grid starts: about its first columns up to the Finish column.
         /// </summary>
         const int GridWidth = 600;
 
