@@ -266,8 +266,8 @@ namespace AlveTra.GridControl
 
             PrintData.FooterHeight = 30;
 
-            // Skips the project summary row when it is hidden.
-            PrintData.InformationRowStart = 1 + (Global.app.mFile.ProjectHeader.ShowProjectSummaryTask ? 0 : 1);
+            // Rows are printed from the first of TRows, which holds no hidden project summary row.
+            PrintData.InformationRowStart = 0;
             PrintData.InformationRowFinish = -1;
             PrintData.InformationColumnFinish = -1;
         }
@@ -390,9 +390,9 @@ namespace AlveTra.GridControl
                             FirstRow = PrintData.InformationRowStart,
                             LastRow = FirstRow;
                         int VisibleFirst = -1;
-                        for (r = FirstRow; r >= 0 && r < col.Cells.Count && ph < Bounds.Height; r++)
+                        for (r = FirstRow; r >= 0 && r < TRows.Count && ph < Bounds.Height; r++)
                         {
-                            TCell cell = (TCell)col.Cells[r];
+                            TCell cell = (TCell)TRows[r].Cells[TColumns.IndexOf(col)];
                             if (!cell.PRow.Visible) continue;
                             // A row is printed only if it fits entirely on the page; it is never
                             // split.

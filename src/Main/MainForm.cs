@@ -91,6 +91,14 @@ namespace AlveTra.Main
         void BuildMenus()
         {
             var file = new ToolStripMenuItem("&File");
+            file.DropDownItems.Add("Print Pre&view", null, (s, e) =>
+            {
+                var gantt = App.upperView as SGanttChart;
+                if (gantt == null)
+                    return;
+                using (var preview = new PrintPreview(PrintPreview.Render(gantt)))
+                    preview.ShowDialog(this);
+            });
             file.DropDownItems.Add("E&xit", null, (s, e) => Close());
             var view = new ToolStripMenuItem("&View");
             view.DropDownItems.Add("&Gantt Chart", null, (s, e) => App.SwitchToView("Gantt Chart"));
