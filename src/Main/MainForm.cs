@@ -26,6 +26,7 @@ namespace AlveTra.Main
             StartPosition = FormStartPosition.CenterScreen;
             App = new MainApp(CreateScreen);
             TColumn.ColumnImages = IndicatorImages();
+            AlveTra.Autofilter.TAutoFilterButton.BuildAutofilterButton = (grid, column) => new AutoFilterButton(grid, column);
             App.ViewSwitched += ShowScreen;
             Menu = new MenuStrip { Dock = DockStyle.Top };
             Status = new StatusStrip();
@@ -71,6 +72,7 @@ namespace AlveTra.Main
                 views[screen] = view;
                 WireGrid(screen.gridControl);
                 GridMenus.Wire(screen.gridControl, view.GridHost);
+                screen.gridControl.NativeGrid = view.GridHost;
             }
             content.Controls.Clear();
             content.Controls.Add(view);
@@ -103,8 +105,17 @@ namespace AlveTra.Main
             var view = new ToolStripMenuItem("&View");
             view.DropDownItems.Add("&Gantt Chart", null, (s, e) => App.SwitchToView("Gantt Chart"));
             view.DropDownItems.Add("Resource &Usage", null, (s, e) => App.SwitchToView("Resource Usage"));
+            var project = new ToolStripMenuItem("&Project");
+            var autoFilter = new ToolStripMenuItem("&AutoFilter");
+            autoFilter.Click += (s, e) =>
+            {
+                AutoFilterButton.SetActive(App.upperView, !App.mFile.AutoFilterActive);
+                autoFilter.Checked = App.mFile.AutoFilterActive;
+            };
+            project.DropDownItems.Add(autoFilter);
             Menu.Items.Add(file);
             Menu.Items.Add(view);
+            Menu.Items.Add(project);
         }
 
         /// <summary>

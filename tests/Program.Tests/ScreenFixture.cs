@@ -7,6 +7,9 @@ using AlveTra.Screens;
 using Velvario.HPV_Solo.Screens.Resource_Usage;
 using Velvario.MPPPCL.Mpp;
 
+// The program has one Global.app, so tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Program.Tests
 {
     /// <summary>
