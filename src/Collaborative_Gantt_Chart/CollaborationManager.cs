@@ -40,7 +40,7 @@ namespace AlveTra.Collaborative_Gantt_Chart
         public Action<bool> RefreshTaskUpdateUI;
         public Action CloseFile;
         public Action OpenNewFile;
-        private string ServerUrl = "https://collab.example/collaborationservice";
+        private string ServerUrl = System.Configuration.ConfigurationManager.AppSettings["CollaborationServerUrl"] ?? "https://collab.example/collaborationservice";
         private Timer _timerCheckTimeStamp;
         public int SecondsForInactivity = 300;
         public int UserId = -1;
@@ -60,7 +60,7 @@ namespace AlveTra.Collaborative_Gantt_Chart
         {
             if (useBetaService)
             {
-                ServerUrl = "https://collab.example/collaborationbeta";
+                ServerUrl = System.Configuration.ConfigurationManager.AppSettings["CollaborationServerUrl"] ?? "https://collab.example/collaborationbeta";
             }
         }
 

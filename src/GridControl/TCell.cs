@@ -274,8 +274,9 @@ namespace AlveTra.GridControl
 
         /// <summary>
         /// Writes the editor's text into the field. A row with no item gets a new task or resource
-        /// first (e.NewItemAdded). A text that does not read is refused with a message and the old
-        /// value stays. done runs when the edit is over.
+        /// first (e.NewItemAdded); in a shared project the server makes the task. A text that does
+        /// not read is refused with a message and the old value stays. done runs when the edit is
+        /// over.
         /// </summary>
         public void UpdateField(Control editor, UpdateFieldEventArgs e, Action done)
         {
@@ -289,6 +290,17 @@ namespace AlveTra.GridControl
                     if (text.Trim().Length == 0)
                         return;
                     int index = grid.GetIndex(PRow);
+                    if (grid.IsCollaborative)
+                    {
+                        var manager = Collaborative_Gantt_Chart.CollaborationManager.Instance;
+                        System.Threading.Tasks.Task.Run(async () =>
+                        {
+                            int uniqueID = await manager.InsertTaskOnEmptyRows(index);
+                            if (uniqueID >= 0)
+                                manager.SetField(uniqueID, field, text);
+                        });
+                        return;
+                    }
                     if (grid.mView.ItemsType == ClassType.Task)
                     {
                         var task = grid.mView.InsertTask(index);

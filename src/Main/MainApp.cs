@@ -75,6 +75,7 @@ namespace AlveTra.Main
             if (!screens.TryGetValue(viewName, out screen))
             {
                 screen = createScreen(viewName);
+                screen.View = mFile.GetView(viewName);
                 screens[viewName] = screen;
                 upperView = screen;
                 screen.Fill(mFile, viewName);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
+using AlveTra.Collaborative_Gantt_Chart;
 using AlveTra.GridControl;
 using AlveTra.Screens;
 using Velvario.HPV_Solo.Screens.Resource_Usage;
@@ -18,6 +19,9 @@ namespace AlveTra.Main
     {
         readonly Dictionary<ScreenControl, ScreenView> views = new Dictionary<ScreenControl, ScreenView>();
         readonly Panel content = new Panel { Dock = DockStyle.Fill };
+        readonly ToolStripMenuItem undo = new ToolStripMenuItem("&Undo") { Enabled = false };
+        readonly ToolStripMenuItem redo = new ToolStripMenuItem("&Redo") { Enabled = false };
+        bool collaborative;
 
         public MainForm()
         {
@@ -28,6 +32,11 @@ namespace AlveTra.Main
             TColumn.ColumnImages = IndicatorImages();
             AlveTra.Autofilter.TAutoFilterButton.BuildAutofilterButton = (grid, column) => new AutoFilterButton(grid, column);
             App.ViewSwitched += ShowScreen;
+            App.UndoRedoEnableChanged += (canUndo, canRedo) => OnUi(() =>
+            {
+                undo.Enabled = canUndo;
+                redo.Enabled = canRedo;
+            });
             Menu = new MenuStrip { Dock = DockStyle.Top };
             Status = new StatusStrip();
             Controls.Add(content);
@@ -58,7 +67,42 @@ namespace AlveTra.Main
         /// </summary>
         protected virtual ScreenControl CreateScreen(string viewName)
         {
-            return viewName == "Resource Usage" ? (ScreenControl)new SResourceUsage() : new SGanttChart();
+            if (viewName == "Resource Usage")
+                return new SResourceUsage();
+            return collaborative ? new CollaborativeGanttChart() : new SGanttChart();
+        }
+
+        void OnUi(Action action)
+        {
+            if (IsHandleCreated)
+                BeginInvoke(action);
+            else
+                action();
+        }
+
+        /// <summary>
+        /// Opens the shared project fileId as userName from the collaboration server.
+        /// </summary>
+        public void Collaborate(string fileId, string userName)
+        {
+            collaborative = true;
+            Open(new MPPFile());
+            var screen = (CollaborativeGanttChart)App.upperView;
+            var manager = CollaborationManager.Instance;
+            screen.InvokeOnMainThread = OnUi;
+            manager.InvokeOnMainThread = OnUi;
+            manager.Init(screen, new CollaborationStatus(Status), new CollaborationInfoDialog(this), new AutoCloseSessionDialog(this));
+            manager.OpenNewFile = () =>
+            {
+                collaborative = false;
+                undo.Enabled = redo.Enabled = false;
+                Open(new MPPFile());
+            };
+            manager.CloseFile = Close;
+            int seconds;
+            if (!int.TryParse(System.Configuration.ConfigurationManager.AppSettings["CollaborationInactivitySeconds"], out seconds))
+                seconds = manager.SecondsForInactivity;
+            manager.Start(App.mFile, userName, fileId, seconds);
         }
 
         void ShowScreen(ScreenControl screen)
@@ -102,6 +146,11 @@ namespace AlveTra.Main
                     preview.ShowDialog(this);
             });
             file.DropDownItems.Add("E&xit", null, (s, e) => Close());
+            var edit = new ToolStripMenuItem("&Edit");
+            undo.Click += (s, e) => CollaborationManager.Instance.Undo();
+            redo.Click += (s, e) => CollaborationManager.Instance.Redo();
+            edit.DropDownItems.Add(undo);
+            edit.DropDownItems.Add(redo);
             var view = new ToolStripMenuItem("&View");
             view.DropDownItems.Add("&Gantt Chart", null, (s, e) => App.SwitchToView("Gantt Chart"));
             view.DropDownItems.Add("Resource &Usage", null, (s, e) => App.SwitchToView("Resource Usage"));
@@ -114,6 +163,7 @@ namespace AlveTra.Main
             };
             project.DropDownItems.Add(autoFilter);
             Menu.Items.Add(file);
+            Menu.Items.Add(edit);
             Menu.Items.Add(view);
             Menu.Items.Add(project);
         }

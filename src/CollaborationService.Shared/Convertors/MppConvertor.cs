@@ -43,7 +43,6 @@ namespace CollaborationService.Shared.Convertors
                     PercentComplete = t.PercentComplete,
                     OutlineLevel = t.OutlineLevel,
                     IsNull = t.IsNull,
-                    Collapsed = t.Collapsed,
                     Predecessors = string.Join(",", t.PredecessorLinks.Select(r => r.RelTask.UniqueID + "|" + (int)r.Type + "|" + r.Lag)),
                     ResourceNames = t.ResourceNames,
                     Notes = t.Notes,
@@ -75,6 +74,7 @@ namespace CollaborationService.Shared.Convertors
             file.DeleteResources(file.AllResources.Cast<Resource>().ToList());
             foreach (string name in model.Resources)
                 file.AddResource(name);
+            var collapsed = new HashSet<int>(file.AllTasks.Cast<Task>().Where(t => t.Collapsed).Select(t => t.UniqueID));
             file.AllTasks.Clear();
             file.AllResourceAssignments.Clear();
             var byId = new Dictionary<int, Task>();
@@ -87,7 +87,7 @@ namespace CollaborationService.Shared.Convertors
                 t.PercentComplete = m.PercentComplete;
                 t.OutlineLevel = m.OutlineLevel;
                 t.IsNull = m.IsNull;
-                t.Collapsed = m.Collapsed;
+                t.Collapsed = collapsed.Contains(m.UniqueID);
                 t.Notes = m.Notes ?? "";
                 t.HyperlinkHref = m.Hyperlink ?? "";
                 file.AllTasks.Add(t);
@@ -119,6 +119,22 @@ namespace CollaborationService.Shared.Convertors
             }
             UpdateTaskOtherFields(otherFields, byId);
             file.Schedule();
+        }
+
+        /// <summary>
+        /// The texts of further fields of every task.
+        /// </summary>
+        public List<TaskOtherFields> GetTaskOtherFields(IEnumerable<int> fields)
+        {
+            var list = new List<TaskOtherFields>();
+            foreach (Task t in file.AllTasks)
+            {
+                var other = new TaskOtherFields { UniqueID = t.UniqueID };
+                foreach (int field in fields)
+                    other.Fields[field] = t.GetTaskFieldText(field, file.OptionsViewDate.Default, file.Lang);
+                list.Add(other);
+            }
+            return list;
         }
 
         /// <summary>

@@ -35,10 +35,11 @@ namespace CollaborationService.Shared.Models
 
     /// <summary>
     /// A task's own fields; the fields of FieldTypes travel with it, others as TaskOtherFields.
+    /// Whether it is collapsed stays with each user.
     /// </summary>
     public class TaskModel
     {
-        public static IEnumerable<int> FieldTypes { get; } = new[] { 14, 21, 22, 23, 32, 35, 36, 40, 47, 52, 94, 97, 28673 };
+        public static IEnumerable<int> FieldTypes { get; } = new[] { 14, 21, 22, 23, 32, 35, 36, 40, 47, 52, 94, 97 };
 
         public int UniqueID { get; set; }
         public string Name { get; set; }
@@ -47,7 +48,6 @@ namespace CollaborationService.Shared.Models
         public double PercentComplete { get; set; }
         public int OutlineLevel { get; set; }
         public bool IsNull { get; set; }
-        public bool Collapsed { get; set; }
         public string Predecessors { get; set; }
         public string ResourceNames { get; set; }
         public string Notes { get; set; }

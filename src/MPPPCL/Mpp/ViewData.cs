@@ -373,11 +373,18 @@ namespace Velvario.MPPPCL.Mpp
         public void MoveTask(int moveIndex, int afterIndex)
         {
             var task = VisibleTask(moveIndex);
-            if (task == null || task.UniqueID == 0)
-                return;
             var after = afterIndex >= 0 ? VisibleTask(afterIndex) : mFile.ProjectTask;
+            if (task != null && after != null)
+                MoveTask(task, after);
+        }
+
+        /// <summary>
+        /// Moves a task, with its subtasks, below another (the project summary task: to the top).
+        /// </summary>
+        public void MoveTask(Task task, Task after)
+        {
             var branch = mFile.GetBranch(task);
-            if (after == null || branch.Contains(after))
+            if (task.UniqueID == 0 || branch.Contains(after))
                 return;
             foreach (var t in branch)
                 mFile.AllTasks.Remove(t);
