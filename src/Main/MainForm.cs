@@ -96,6 +96,7 @@ namespace AlveTra.Main
             {
                 collaborative = false;
                 undo.Enabled = redo.Enabled = false;
+                Status.Items.Clear();
                 Open(new MPPFile());
             };
             manager.CloseFile = Close;

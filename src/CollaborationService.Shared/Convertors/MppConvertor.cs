@@ -98,15 +98,13 @@ namespace CollaborationService.Shared.Convertors
             foreach (var m in model.Tasks)
             {
                 var t = byId[m.UniqueID];
-                var links = new List<MPPRelation>();
                 foreach (string link in (m.Predecessors ?? "").Split(',').Where(l => l.Length > 0))
                 {
                     var parts = link.Split('|');
                     Task pred;
                     if (byId.TryGetValue(int.Parse(parts[0]), out pred))
-                        links.Add(new MPPRelation(pred, (RelationEnum)int.Parse(parts[1]), int.Parse(parts[2])));
+                        file.Link(t, new MPPRelation(pred, (RelationEnum)int.Parse(parts[1]), int.Parse(parts[2])));
                 }
-                file.SetPredecessors(t, links);
                 file.SetResourceNames(t, m.ResourceNames);
                 foreach (var s in m.TextStyles)
                 {

@@ -202,12 +202,18 @@ namespace Velvario.MPPPCL.Mpp
                 link.RelTask.UniqueIDSuccessors.RemoveAll(o => ((MPPRelation)o).RelTask == task);
             task.PredecessorLinks.Clear();
             foreach (var r in relations)
-            {
-                if (task.PredecessorLinks.Any(l => l.RelTask == r.RelTask))
-                    continue;
-                task.PredecessorLinks.Add(r);
-                r.RelTask.UniqueIDSuccessors.Add(new MPPRelation(task, r.Type, r.Lag));
-            }
+                Link(task, r);
+        }
+
+        /// <summary>
+        /// Links a task to a predecessor (relation.RelTask), once.
+        /// </summary>
+        public void Link(Task task, MPPRelation relation)
+        {
+            if (task.PredecessorLinks.Any(l => l.RelTask == relation.RelTask))
+                return;
+            task.PredecessorLinks.Add(relation);
+            relation.RelTask.UniqueIDSuccessors.Add(new MPPRelation(task, relation.Type, relation.Lag));
         }
 
         /// <summary>
