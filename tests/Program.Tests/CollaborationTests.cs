@@ -66,7 +66,8 @@ namespace Program.Tests
             manager.Start(file, "Ann", "sample", 300);
 
             Until(() => file.AllTasks.Count == 5 && screen.gridControl.TRows.Count == 4, "the shared project");
-            Assert.Equal(new[] { "Ann" }, status.NameAndColors.Select(n => n.Name));
+            Until(() => status.NameAndColors.Count == 1, "the users");
+            Assert.Equal("Ann", status.NameAndColors[0].Name);
             var design = file.getTaskByUniqueID(1);
             design.ParentFile.TaskSetFieldAction(design, (int)MppTask.FieldType.Duration, "5d");
             Until(() => file.getTaskByUniqueID(1).Duration == 5 * 480, "the edit");
