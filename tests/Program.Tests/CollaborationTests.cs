@@ -22,7 +22,13 @@ namespace Program.Tests
             public bool ConnectIsShown { get; set; }
             public void SetMainText(string text) { Text = text; }
             public void ShowDialogNonBlocking() { Shown = true; }
-            public void CloseDialog() { Shown = false; }
+            public int Closed;
+            public void CloseDialog()
+            {
+                if (Shown)
+                    Closed++;
+                Shown = false;
+            }
             public void SetActionOnConnect(Action action) { }
             public void SetActionOnCancel(Action action) { }
             public void Initalize(int seconds) { }
@@ -65,6 +71,7 @@ namespace Program.Tests
             manager.Init(screen, status, dialog, new Dialog());
             manager.Start(file, "Ann", "sample", 300);
 
+            Until(() => dialog.Closed > 0 && !dialog.Shown, "the connection");
             Until(() => file.AllTasks.Count == 5 && screen.gridControl.TRows.Count == 4, "the shared project");
             Until(() => status.NameAndColors.Count == 1, "the users");
             Assert.Equal("Ann", status.NameAndColors[0].Name);
