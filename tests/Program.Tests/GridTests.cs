@@ -101,6 +101,27 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ClickingAHyperlinkMarkFollowsItAfterAWarningWhenUnsafe()
+        {
+            var f = WithTasks("A", "B");
+            string followed = null, warned = null;
+            f.Grid.OnFollowLink = link => followed = link;
+            f.Grid.ShowYesNoMessageBox = (text, caption) => { warned = text; return false; };
+            T(f, 1).SetField((int)MppTask.FieldType.Hyperlink, "https://example.org/plan");
+            T(f, 2).SetField((int)MppTask.FieldType.Hyperlink, "file:///tmp/run.sh");
+            f.Screen.RefreshScreen(false);
+            var mark = f.Grid.GetCellLocation((TCell)f.Grid.TRows[0].Cells[1]);
+            f.Grid.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, mark.X + 5, mark.Y + 8, 0));
+            Assert.Equal("https://example.org/plan", followed);
+            Assert.Null(warned);
+            followed = null;
+            mark = f.Grid.GetCellLocation((TCell)f.Grid.TRows[1].Cells[1]);
+            f.Grid.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, mark.X + 5, mark.Y + 8, 0));
+            Assert.StartsWith("Hyperlinks can be harmful", warned);
+            Assert.Null(followed);
+        }
+
+        [Fact]
         public void DoubleClickingATaskShowsItsInformation()
         {
             var f = WithTasks("A", "B");
