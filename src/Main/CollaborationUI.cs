@@ -55,19 +55,14 @@ namespace AlveTra.Main
     }
 
     /// <summary>
-    /// The dialog of a shared session's loading and failures, with Connect and Cancel; it does not
-    /// block the caller and may be told from any thread.
+    /// A session dialog: a text over two buttons, shown without blocking.
     /// </summary>
-    public class CollaborationInfoDialog : Form, ICollaborationInfoDialog
+    public class SessionDialog : Form
     {
-        readonly Form owner;
-        readonly Label text = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter };
-        readonly Button connect = new Button { Text = "Connect", Width = 90 };
-        readonly Button cancel = new Button { Text = "Cancel", Width = 90 };
-        Action onConnect, onCancel;
-        bool connectShown;
+        protected readonly Form owner;
+        protected readonly Label text = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter };
 
-        public CollaborationInfoDialog(Form owner)
+        public SessionDialog(Form owner, Button first, Button second)
         {
             this.owner = owner;
             Text = Global.ProductName;
@@ -76,10 +71,28 @@ namespace AlveTra.Main
             StartPosition = FormStartPosition.CenterParent;
             ControlBox = false;
             var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 40, FlowDirection = FlowDirection.RightToLeft };
-            buttons.Controls.Add(cancel);
-            buttons.Controls.Add(connect);
+            buttons.Controls.Add(second);
+            buttons.Controls.Add(first);
             Controls.Add(text);
             Controls.Add(buttons);
+        }
+    }
+
+    /// <summary>
+    /// The dialog of a shared session's loading and failures, with Connect and Cancel; it does not
+    /// block the caller and may be told from any thread.
+    /// </summary>
+    public class CollaborationInfoDialog : SessionDialog, ICollaborationInfoDialog
+    {
+        readonly Button connect;
+        Action onConnect, onCancel;
+        bool connectShown;
+
+        public CollaborationInfoDialog(Form owner) : this(owner, new Button { Text = "Connect", Width = 90 }, new Button { Text = "Cancel", Width = 90 }) { }
+
+        CollaborationInfoDialog(Form owner, Button connect, Button cancel) : base(owner, connect, cancel)
+        {
+            this.connect = connect;
             connect.Click += (s, e) => onConnect?.Invoke();
             cancel.Click += (s, e) => onCancel?.Invoke();
         }
@@ -125,29 +138,16 @@ namespace AlveTra.Main
     /// <summary>
     /// Asks an idle user whether to stay in the shared session, counting down the seconds left.
     /// </summary>
-    public class AutoCloseSessionDialog : Form, ITaskUpdateAutoCloseSessionDialog
+    public class AutoCloseSessionDialog : SessionDialog, ITaskUpdateAutoCloseSessionDialog
     {
-        readonly Form owner;
-        readonly Label text = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter };
         readonly Timer countdown = new Timer { Interval = 1000 };
         Action onYes, onNo;
         int seconds;
 
-        public AutoCloseSessionDialog(Form owner)
+        public AutoCloseSessionDialog(Form owner) : this(owner, new Button { Text = "Yes", Width = 90 }, new Button { Text = "No", Width = 90 }) { }
+
+        AutoCloseSessionDialog(Form owner, Button yes, Button no) : base(owner, yes, no)
         {
-            this.owner = owner;
-            Text = Global.ProductName;
-            Size = new Size(420, 160);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterParent;
-            ControlBox = false;
-            var yes = new Button { Text = "Yes", Width = 90 };
-            var no = new Button { Text = "No", Width = 90 };
-            var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 40, FlowDirection = FlowDirection.RightToLeft };
-            buttons.Controls.Add(no);
-            buttons.Controls.Add(yes);
-            Controls.Add(text);
-            Controls.Add(buttons);
             yes.Click += (s, e) => onYes?.Invoke();
             no.Click += (s, e) => onNo?.Invoke();
             countdown.Tick += (s, e) =>
