@@ -10,7 +10,6 @@ namespace AlveTra.PseudoDrawing
         public Point(int x, int y) { X = x; Y = y; }
 
         public static implicit operator System.Drawing.Point(Point p) { return new System.Drawing.Point(p.X, p.Y); }
-        public static implicit operator PointF(Point p) { return new PointF(p.X, p.Y); }
         public override string ToString() { return "{X=" + X + ",Y=" + Y + "}"; }
     }
 
@@ -61,8 +60,6 @@ namespace AlveTra.PseudoDrawing
         /// The chart passes float coordinates; they are truncated as an int cast would.
         /// </summary>
         public Rectangle(float x, float y, float width, float height) : this((int)x, (int)y, (int)width, (int)height) { }
-
-        public bool Contains(int x, int y) { return x >= X && x < Right && y >= Y && y < Bottom; }
 
         public static implicit operator RectangleF(Rectangle r) { return new RectangleF(r.X, r.Y, r.Width, r.Height); }
         public static implicit operator System.Drawing.Rectangle(Rectangle r) { return new System.Drawing.Rectangle(r.X, r.Y, r.Width, r.Height); }

@@ -113,12 +113,6 @@ namespace AlveTra.PseudoDrawing
         {
             Native.AddPolygon(Array.ConvertAll(points, p => (System.Drawing.PointF)p));
         }
-
-        public bool IsOutlineVisible(PointF point, Pen pen)
-        {
-            using (var p = pen.ToNative())
-                return Native.IsOutlineVisible(point, p) || Native.IsVisible(point);
-        }
     }
 
     public class Image : IDisposable

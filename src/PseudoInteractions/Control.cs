@@ -58,7 +58,7 @@ namespace AlveTra.PseudoInteractions
         public void Invalidate(Rectangle rect) { Invalidated?.Invoke(this, rect); }
 
         /// <summary>
-        /// Paints what is invalid at once; the host's Invalidated handler may paint synchronously.
+        /// Asks the host to repaint what is invalid.
         /// </summary>
         public void Update() { Invalidated?.Invoke(this, null); }
 

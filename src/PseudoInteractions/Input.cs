@@ -11,10 +11,8 @@ namespace AlveTra.PseudoInteractions
     public enum Keys
     {
         None = 0, KeyCode = 0xFFFF, Modifiers = unchecked((int)0xFFFF0000),
-        Back = 8, Tab = 9, Return = 13, Enter = 13, ShiftKey = 16, ControlKey = 17, Menu = 18, Escape = 27, Space = 32,
-        Prior = 33, PageUp = 33, Next = 34, PageDown = 34, End = 35, Home = 36, Left = 37, Up = 38, Right = 39, Down = 40,
-        Insert = 45, Delete = 46, A = 65, B = 66, C = 67, E = 69, I = 73, U = 85, V = 86, X = 88, Y = 89, Z = 90,
-        Add = 107, Subtract = 109, F2 = 113, F3 = 114, F8 = 119,
+        Tab = 9, Return = 13, Escape = 27, Space = 32, Prior = 33, Next = 34, End = 35, Home = 36,
+        Left = 37, Up = 38, Right = 39, Down = 40, Insert = 45, Delete = 46, E = 69, F3 = 114, F8 = 119,
         Oemplus = 187, Oemcomma = 188, OemMinus = 189,
         Shift = 0x10000, Control = 0x20000, Alt = 0x40000
     }
