@@ -116,6 +116,12 @@ namespace AlveTra.Main
         protected override void OnKeyDown(KeyEventArgs e)
         {
             base.OnKeyDown(e);
+            if (editor != null)
+            {
+                // Keys typed while the editor was still opening belong to it.
+                EditorKeyDown(editor, e);
+                return;
+            }
             Grid.PerformKeyDown(new P.KeyEventArgs((P.Keys)(int)e.KeyData));
             if (e.KeyCode == Keys.ShiftKey || e.KeyCode == Keys.ControlKey || e.KeyCode == Keys.Menu)
                 return;
@@ -133,6 +139,13 @@ namespace AlveTra.Main
         protected override void OnKeyPress(KeyPressEventArgs e)
         {
             base.OnKeyPress(e);
+            if (editor != null)
+            {
+                if (!char.IsControl(e.KeyChar))
+                    editor.SelectedText = e.KeyChar.ToString();
+                editor.Focus();
+                return;
+            }
             Grid.OnKeyPress(new P.KeyPressEventArgs(e.KeyChar));
         }
 

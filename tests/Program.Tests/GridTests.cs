@@ -35,6 +35,10 @@ namespace Program.Tests
             f.Type("1");
             Assert.Equal(new DateTime(2026, 12, 14, 8, 0, 0), T(f, 2).Start);
             Assert.Equal("Mon 12/14/26", ((TCell)f.Grid.TRows[1].Cells[Start]).Text);
+            f.Focus(0, Start);
+            f.Type("12/16/26");
+            Assert.Equal(new DateTime(2026, 12, 16, 8, 0, 0), T(f, 1).Start);
+            Assert.Equal(new DateTime(2026, 12, 17, 8, 0, 0), T(f, 2).Start);
         }
 
         [Fact]
