@@ -113,6 +113,14 @@ namespace AlveTra.Main
             return true;
         }
 
+        /// <summary>
+        /// Every character is the grid's, so letters start the editor instead of menu mnemonics.
+        /// </summary>
+        protected override bool IsInputChar(char charCode)
+        {
+            return true;
+        }
+
         protected override void OnKeyDown(KeyEventArgs e)
         {
             base.OnKeyDown(e);

@@ -14,7 +14,19 @@ namespace AlveTra.Main
     {
         public static void Wire(Grid grid, Control host)
         {
-            Action<ContextMenuStrip> show = menu => menu.Show(host, host.PointToClient(Cursor.Position));
+            ContextMenuStrip open = null;
+            // A right-click on a selected row asks for the cell's menu and the row's menu: one shows.
+            Action<ContextMenuStrip> show = menu =>
+            {
+                if (open != null && open.Visible)
+                {
+                    menu.Dispose();
+                    return;
+                }
+                open = menu;
+                menu.Closed += (s, e) => host.BeginInvoke((Action)menu.Dispose);
+                menu.Show(host, host.PointToClient(Cursor.Position));
+            };
             grid.ShowContextMenuTaskCell = row => show(TaskMenu(grid));
             grid.ShowContextMenuTaskRow = row => show(TaskMenu(grid));
             grid.ShowContextMenuResourceCell = row => show(ResourceMenu(grid));
