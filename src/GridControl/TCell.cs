@@ -260,7 +260,8 @@ namespace AlveTra.GridControl
         /// </summary>
         public Control GetEditControl()
         {
-            if (Fixed || isIndicator || PRow.Tag2 != null || Tag is Task && ((Task)Tag).UniqueID == 0 && FieldType != (int)MppTask.FieldType.Name)
+            if (Fixed || isIndicator || PRow.Tag2 != null || Tag is Resource && ((Resource)Tag).UniqueID < 0
+                || Tag is Task && ((Task)Tag).UniqueID == 0 && FieldType != (int)MppTask.FieldType.Name)
                 return null;
             EditControl = new Control { Name = "CellEditor", Text = Tag == null ? "" : Text };
             return EditControl;

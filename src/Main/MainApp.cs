@@ -41,7 +41,7 @@ namespace AlveTra.Main
         /// <summary>
         /// The resource that stands for "no resource" in assignment views.
         /// </summary>
-        public Resource UnassignedRes { get; private set; }
+        public Resource UnassignedRes { get { return mFile?.UnassignedResource; } }
 
         public ScreenControl upperView { get; private set; }
         public ScreenControl lowerView { get; private set; }
@@ -60,7 +60,6 @@ namespace AlveTra.Main
         public void OpenFile(MPPFile file, string viewName)
         {
             mFile = file;
-            UnassignedRes = new Resource(file, -1) { Name = "Unassigned" };
             screens.Clear();
             upperView = null;
             SwitchToView(viewName);

@@ -62,9 +62,9 @@ namespace AlveTra.Main
         }
 
         /// <summary>
-        /// The widest the grid starts: about its first columns up to the Finish column.
+        /// The widest the grid starts: wide enough for the columns of the task Entry table.
         /// </summary>
-        const int GridWidth = 600;
+        const int GridWidth = 700;
 
         public ScreenControl Screen { get; }
         public GridHost GridHost { get; }

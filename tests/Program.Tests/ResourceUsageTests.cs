@@ -36,12 +36,12 @@ namespace Program.Tests
         public void ResourcesListTheirAssignmentsWithTheirWorkPerDay()
         {
             var f = Usage();
-            Assert.Equal(new[] { "Ann", "Design", "Build", "Bob", "Build" }, Rows(f));
-            var ann = f.Grid.TRows[0];
+            Assert.Equal(new[] { "Unassigned", "Ann", "Design", "Build", "Bob", "Build" }, Rows(f));
+            var ann = f.Grid.TRows[1];
             var monday = new DateTime(2026, 12, 14);
             Assert.Equal(8 * 60, ResourceUsageGen.WorkOf(ann, monday, monday.AddDays(1)));
-            Assert.Equal(8 * 60, ResourceUsageGen.WorkOf(f.Grid.TRows[2], monday.AddDays(1), monday.AddDays(2)));
-            Assert.Equal(0, ResourceUsageGen.WorkOf(f.Grid.TRows[3], monday, monday.AddDays(1)));
+            Assert.Equal(8 * 60, ResourceUsageGen.WorkOf(f.Grid.TRows[3], monday.AddDays(1), monday.AddDays(2)));
+            Assert.Equal(0, ResourceUsageGen.WorkOf(f.Grid.TRows[4], monday, monday.AddDays(1)));
             Assert.Equal("24 hrs", ((TCell)ann.Cells[3]).Text);
 
             var panel = ((SResourceUsage)f.App.upperView).panelResUsage;
@@ -50,7 +50,7 @@ namespace Program.Tests
             using (var g = Graphics.FromImage(bmp))
                 panel.PerformPaint(new PaintEventArgs(g, new Rectangle(0, 0, 300, 200)));
             int dark = 0;
-            int y = f.Grid.TColumns.Height + 5;
+            int y = f.Grid.TColumns.Height + f.Grid.TRows[0].Height + 5;
             for (int x = 0; x < 36; x++)
                 for (int dy = 0; dy < 10; dy++)
                     if (bmp.GetPixel(x, y + dy).R < 100) dark++;
@@ -61,24 +61,31 @@ namespace Program.Tests
         public void CollapsingAResourceHidesItsAssignments()
         {
             var f = Usage();
+            var view = f.File.Views[0];
+            view.InsertTask(99).SetField((int)MppTask.FieldType.Name, "Plan");
+            f.App.SwitchToView("Resource Usage");
+            Assert.Equal(new[] { "Unassigned", "Plan", "Ann", "Design", "Build", "Bob", "Build" }, Rows(f));
+            var box = f.Grid.GetCellLocation((TCell)f.Grid.TRows[2].Cells[Name]);
+            f.Grid.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, box.X + 7, box.Y + 8, 0));
+            Assert.Equal(new[] { "Unassigned", "Plan", "Ann", "Bob", "Build" }, Rows(f));
             f.Grid.CollapseAll();
-            Assert.Equal(new[] { "Ann", "Bob" }, Rows(f));
+            Assert.Equal(new[] { "Unassigned", "Ann", "Bob" }, Rows(f));
         }
 
         [Fact]
         public void ResourceCommandsInsertDeleteCutAndPaste()
         {
             var f = Usage();
-            f.Focus(0, Name);
+            f.Focus(1, Name);
             f.Grid.InsertResource();
             Assert.Equal(new[] { "<New Resource>", "Ann", "Bob" }, f.File.AllResources.Cast<Resource>().Select(r => r.Name));
-            f.Focus(0, Name);
+            f.Focus(1, Name);
             f.Grid.DeleteResource();
-            f.Focus(3, Name);
+            f.Focus(4, Name);
             f.Grid.CutResource();
             Assert.Equal(new[] { "Ann" }, f.File.AllResources.Cast<Resource>().Select(r => r.Name));
             Assert.Equal("Ann", ((Task)f.File.TasksIDs[2]).ResourceNames);
-            f.Focus(0, Name);
+            f.Focus(1, Name);
             f.Grid.PasteResource();
             Assert.Equal(new[] { "Bob", "Ann" }, f.File.AllResources.Cast<Resource>().Select(r => r.Name));
         }

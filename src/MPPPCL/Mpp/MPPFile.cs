@@ -30,6 +30,7 @@ namespace Velvario.MPPPCL.Mpp
         public MPPFile(DateTime startDay)
         {
             Lang = new Lang();
+            UnassignedResource = new Resource(this, -1) { Name = "Unassigned" };
             ProjectHeader.StartDate = Calendar.NextWorkingTime(startDay.Date + DateTimeSettings.DefaultStartTimeAsDate.TimeOfDay);
             ProjectHeader.SavedStartDate = ProjectHeader.StartDate;
             var project = new Task(this, 0) { Name = ProjectHeader.Title, OutlineLevel = 0 };
@@ -110,12 +111,30 @@ namespace Velvario.MPPPCL.Mpp
 
         public ArrayList GetAllResources() { return AllResources; }
 
+        readonly Dictionary<Task, ResourceAssignment> unassigned = new Dictionary<Task, ResourceAssignment>();
+
         /// <summary>
-        /// Assignments that have no resource.
+        /// Stands for "no resource" in resource views; it is not one of the file's resources.
+        /// </summary>
+        public Resource UnassignedResource { get; }
+
+        /// <summary>
+        /// The assignments without a resource: one, with no work, for each task that has no
+        /// resource.
         /// </summary>
         public ArrayList GetAllUnassigned()
         {
-            return new ArrayList(AllResourceAssignments.Cast<ResourceAssignment>().Where(a => a.Resource == null));
+            var list = new ArrayList();
+            foreach (Task t in AllTasks)
+            {
+                if (t.UniqueID == 0 || t.IsNull || t.HasChildren || t.ResourceAssignments.Count > 0)
+                    continue;
+                ResourceAssignment a;
+                if (!unassigned.TryGetValue(t, out a))
+                    unassigned[t] = a = new ResourceAssignment(t, null) { Units = 0 };
+                list.Add(a);
+            }
+            return list;
         }
 
         public ViewData GetView(string name) { return Views.FirstOrDefault(v => v.Name == name); }

@@ -94,7 +94,8 @@ namespace Velvario.MPPPCL.Mpp
         /// </summary>
         public ArrayList AllFiltredTasks { get; set; } = new ArrayList();
         /// <summary>
-        /// The resources listed, each followed by its assignments in a usage view.
+        /// The resources listed, each followed by its assignments in a usage view, where the
+        /// tasks without a resource come first under the unassigned resource.
         /// </summary>
         public ArrayList AllResources { get; set; } = new ArrayList();
 
@@ -122,6 +123,18 @@ namespace Velvario.MPPPCL.Mpp
             AllFiltredTasks = new ArrayList(AllTasks.Cast<Task>().Where(t => t.UniqueID != 0 || file.ProjectHeader.ShowProjectSummaryTask));
 
             AllResources = new ArrayList();
+            if (ScreenType == ScreenTypes.ResourceUsage)
+            {
+                file.UnassignedResource.ParentItem[Name] = null;
+                AllResources.Add(file.UnassignedResource);
+                foreach (ResourceAssignment a in file.GetAllUnassigned())
+                {
+                    if (autoFilter && !AutoFilter.Passes(a.Task))
+                        continue;
+                    a.ParentItem[Name] = file.UnassignedResource;
+                    AllResources.Add(a);
+                }
+            }
             foreach (Resource r in file.AllResources)
             {
                 if (!Filter.Passes(r) || autoFilter && !AutoFilter.Passes(r))
@@ -169,7 +182,7 @@ namespace Velvario.MPPPCL.Mpp
             foreach (object o in AllResources)
             {
                 var a = o as ResourceAssignment;
-                if (a != null && a.Resource.CollapsedInResourceUsage)
+                if (a != null && (a.Resource ?? mFile.UnassignedResource).CollapsedInResourceUsage)
                     continue;
                 list.Add(o);
             }
@@ -491,7 +504,9 @@ namespace Velvario.MPPPCL.Mpp
         {
             var item = VisibleResourceItem(index);
             var resource = item as Resource ?? (item as ResourceAssignment)?.Resource;
-            return resource != null ? mFile.AllResources.IndexOf(resource) : mFile.AllResources.Count;
+            if (item == null)
+                return mFile.AllResources.Count;
+            return resource != null ? Math.Max(0, mFile.AllResources.IndexOf(resource)) : 0;
         }
 
         public Resource InsertResource(int index)
@@ -525,7 +540,7 @@ namespace Velvario.MPPPCL.Mpp
             foreach (var a in items.OfType<ResourceAssignment>())
             {
                 a.Task.ResourceAssignments.Remove(a);
-                a.Resource.ResourceAssignments.Remove(a);
+                a.Resource?.ResourceAssignments.Remove(a);
                 mFile.AllResourceAssignments.Remove(a);
             }
             mFile.DeleteResources(items.OfType<Resource>());
