@@ -17,7 +17,6 @@ namespace AlveTra.Main
     public class ScreenView : System.Windows.Forms.UserControl
     {
         readonly ScrollBarLink[] links;
-        readonly ToolTip headerTip = new ToolTip();
 
         public ScreenView(ScreenControl screen, P.Control beside, P.HScrollBarAdv besideScroll)
         {
