@@ -85,27 +85,9 @@ namespace AlveTra.GridControl
         /// </summary>
         public bool HasHyperlink { get { return isIndicator && Hyperlink.Length > 0; } }
 
-        string Hyperlink
-        {
-            get
-            {
-                var task = Tag as Task;
-                if (task != null) return task.HyperlinkHref ?? "";
-                var resource = Tag as Resource;
-                return resource != null ? resource.HyperlinkHref ?? "" : "";
-            }
-        }
+        string Hyperlink { get { return (Tag as Task)?.HyperlinkHref ?? (Tag as Resource)?.HyperlinkHref ?? ""; } }
 
-        string Notes
-        {
-            get
-            {
-                var task = Tag as Task;
-                if (task != null) return task.Notes ?? "";
-                var resource = Tag as Resource;
-                return resource != null ? resource.Notes ?? "" : "";
-            }
-        }
+        string Notes { get { return (Tag as Task)?.Notes ?? (Tag as Resource)?.Notes ?? ""; } }
 
         public bool ShowPlusMinus { get { return IsNameColumn && PRow.Tag2 == null; } }
 
