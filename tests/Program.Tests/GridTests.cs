@@ -83,9 +83,12 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void AltArrowsScrollTheTimescale()
+        public void ScrollBarsAndAltArrowsScrollGridAndChartTogether()
         {
-            var f = WithTasks("A");
+            var f = WithTasks("A", "B", "C");
+            f.Screen.vScrollBar.PerformScroll(2);
+            Assert.Equal(2, f.Grid.vScrollBar_Value);
+            Assert.Equal(2, f.Screen.ganttControl.gantt.vScroll);
             var start = f.Screen.ganttControl.gantt.mDate;
             f.Press(Keys.Alt | Keys.Right);
             Assert.Equal(start.AddDays(1), f.Screen.ganttControl.gantt.mDate);
