@@ -55,9 +55,7 @@ namespace AlveTra.Gantt_Chart
         /// </summary>
         public DateTime DateAtCell(int cell)
         {
-            var ts = gantt.mTimescale;
-            var start = GanttUnit.SetStartCount(file.EarliestStart, ts.BottomTier.Units, ts.BottomYearStartMonth, ts.WeekStart, ts.BottomTier.Count);
-            return GanttUnit.AddUnit(start, ts.BottomTier.Units, cell * ts.BottomTier.Count);
+            return GanttUnit.CellStart(gantt.mTimescale, file.EarliestStart, cell);
         }
 
         void ScrollToCell(int cell)

@@ -90,6 +90,16 @@ namespace AlveTra.Gantt_Chart
             }
         }
 
+        /// <summary>
+        /// The start of the bottom-tier cell that lies cells cells after the one holding date.
+        /// </summary>
+        public static DateTime CellStart(Timescale timescale, DateTime date, int cells)
+        {
+            var tier = timescale.BottomTier;
+            var start = SetStartCount(date, tier.Units, timescale.BottomYearStartMonth, timescale.WeekStart, tier.Count);
+            return AddUnit(start, tier.Units, cells * tier.Count);
+        }
+
         public static DateTime SetStartCount(DateTime date, int units, int yearStartMonth, int weekStart, int count)
         {
             return SetStart(date, units, yearStartMonth, weekStart);

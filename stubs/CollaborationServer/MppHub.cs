@@ -222,12 +222,9 @@ namespace CollaborationServer
 
         static Task NewTask(SharedProject p, Task before, bool name)
         {
-            int index = before != null ? p.File.AllTasks.IndexOf(before) : p.File.AllTasks.Count;
-            int level = before != null ? before.OutlineLevel : p.File.AllTasks.Count > 1 ? ((Task)p.File.AllTasks[p.File.AllTasks.Count - 1]).OutlineLevel : 1;
-            var task = p.File.InsertNullTask(index, level);
+            var task = p.View.InsertTask(before);
             if (name)
                 task.SetField((int)MppTask.FieldType.Name, "<New Task>");
-            p.View.Fill(p.File, p.View.Name);
             return task;
         }
 

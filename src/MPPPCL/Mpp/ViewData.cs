@@ -206,7 +206,15 @@ namespace Velvario.MPPPCL.Mpp
         /// </summary>
         void InsertPlace(int index, out int fileIndex, out int level)
         {
-            var target = VisibleTask(index);
+            InsertPlace(VisibleTask(index), out fileIndex, out level);
+        }
+
+        /// <summary>
+        /// Where a task goes in the file's list to stand above target (no target: at the end,
+        /// at the level of the last task), and at what level.
+        /// </summary>
+        void InsertPlace(Task target, out int fileIndex, out int level)
+        {
             if (target != null && target.UniqueID != 0)
             {
                 fileIndex = mFile.AllTasks.IndexOf(target);
@@ -226,8 +234,16 @@ namespace Velvario.MPPPCL.Mpp
 
         public Task InsertTask(int index)
         {
+            return InsertTask(VisibleTask(index));
+        }
+
+        /// <summary>
+        /// A blank task above target, or at the end.
+        /// </summary>
+        public Task InsertTask(Task target)
+        {
             int fileIndex, level;
-            InsertPlace(index, out fileIndex, out level);
+            InsertPlace(target, out fileIndex, out level);
             var task = mFile.InsertNullTask(fileIndex, level);
             Fill(mFile, Name);
             return task;

@@ -50,12 +50,7 @@ namespace Velvario.HPV_Solo.Screens.Resource_Usage
         /// </summary>
         public DateTime FirstDate
         {
-            get
-            {
-                var ts = Timescale;
-                var start = GanttUnit.SetStartCount(unit.hDate, ts.BottomTier.Units, ts.BottomYearStartMonth, ts.WeekStart, ts.BottomTier.Count);
-                return GanttUnit.AddUnit(start, ts.BottomTier.Units, hScroll * ts.BottomTier.Count);
-            }
+            get { return GanttUnit.CellStart(Timescale, unit.hDate, hScroll); }
         }
 
         /// <summary>
