@@ -86,12 +86,11 @@ namespace Velvario.MPPPCL.support.CopyPasteCutDelete
                 if (task != null && !delete.Contains(task))
                     task.SetField(c.Item2, "", false);
             }
+            // Both delete, then schedule (tasks) and list the view's items again, cleared or not.
             if (view.ItemsType == ClassType.Task)
                 view.DeleteTasks(new ArrayList(delete));
             else
                 view.DeleteResources(new ArrayList(delete));
-            file.Schedule();
-            view.Fill(file, view.Name);
         }
     }
 }
