@@ -440,8 +440,6 @@ namespace AlveTra.GridControl
 
 		void FormatColumn()
 		{
-            // Column definitions are not edited from a Gantt chart view.
-            if (mView != null && mView.ScreenType == ScreenTypes.GanttChart) return;
             int index = -1;
             // The focused cell's column comes first. Without a focused cell, the first selected
             // column is used.

@@ -149,6 +149,18 @@ namespace Program.Tests
             f.Focus(0, 2);
             grid.InsertColumn();
             Assert.Equal("A", ((TCell)grid.TRows[0].Cells[2]).Text);
+
+            grid.ShowColumnDefinition = (position, insert) =>
+            {
+                var column = (Column)f.Screen.View.Table.Columns[position];
+                column.FieldType = (int)MppTask.FieldType.PercentComplete;
+                column.Title = "Days";
+                return true;
+            };
+            f.Focus(0, Duration);
+            f.Press(Keys.Alt | Keys.F3);
+            Assert.Equal("Days", grid.TColumns[Duration].Title);
+            Assert.Equal("0%", ((TCell)grid.TRows[0].Cells[Duration]).Text);
         }
 
         [Fact]

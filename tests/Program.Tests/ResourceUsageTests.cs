@@ -68,8 +68,14 @@ namespace Program.Tests
             var box = f.Grid.GetCellLocation((TCell)f.Grid.TRows[2].Cells[Name]);
             f.Grid.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, box.X + 7, box.Y + 8, 0));
             Assert.Equal(new[] { "Unassigned", "Plan", "Ann", "Bob", "Build" }, Rows(f));
+            f.Focus(2, Name);
+            f.Grid.InsertResource();
+            Assert.Equal(new[] { "Unassigned", "Plan", "<New Resource>", "Ann", "Bob", "Build" }, Rows(f));
+            f.Focus(6, Name);
+            f.Grid.CutResource();
+            Assert.Equal(new[] { "<New Resource>", "Ann" }, f.File.AllResources.Cast<Resource>().Select(r => r.Name));
             f.Grid.CollapseAll();
-            Assert.Equal(new[] { "Unassigned", "Ann", "Bob" }, Rows(f));
+            Assert.Equal(new[] { "Unassigned", "<New Resource>", "Ann" }, Rows(f));
         }
 
         [Fact]

@@ -28,7 +28,12 @@ namespace Velvario.MPPPCL.Mpp
         public string Notes { get; set; } = "";
         public string HyperlinkHref { get; set; } = "";
         public bool IsNull { get; set; }
-        public bool Collapsed { get; set; }
+        /// <summary>
+        /// A group keeps its own collapse; a plain resource's is CollapsedInResourceUsage, which the
+        /// grid writes on collapse and reads back here after a refill.
+        /// </summary>
+        public bool Collapsed { get { return IsGroup ? mCollapsed : CollapsedInResourceUsage; } set { mCollapsed = value; } }
+        bool mCollapsed;
         public bool CollapsedInResourceUsage { get; set; }
         public ArrayList ResourceAssignments { get; } = new ArrayList();
         public RollupAssignments RollupAssignments { get; }
