@@ -44,6 +44,13 @@ namespace AlveTra.Main
                 new ScrollBarLink(besideHScroll, besideScroll),
                 new ScrollBarLink(vScroll, screen.vScrollBar)
             };
+            // The collaboration sets the screen's wait cursor around each request to the server,
+            // also off the UI thread; while it is set it stands over both hosts' own cursors.
+            screen.CursorChanged += (s, e) =>
+            {
+                bool wait = screen.Cursor == P.Cursors.WaitCursor;
+                (screen as Collaborative_Gantt_Chart.CollaborativeGanttChart)?.InvokeOnMainThread?.Invoke(() => GridHost.UseWaitCursor = BesideHost.UseWaitCursor = wait);
+            };
             GridHost.Changed += SyncScrollBars;
             BesideHost.Changed += SyncScrollBars;
             bool placed = false;

@@ -10,7 +10,12 @@ namespace AlveTra.Screens
         /// Starts true, so callers that check creation proceed without any creation step.
         /// </summary>
         public bool Created { get; set; } = true;
-        public Cursor Cursor { get; set; }
+        /// <summary>
+        /// Raises CursorChanged, so that a native host can show a cursor set outside its input.
+        /// </summary>
+        public Cursor Cursor { get { return mCursor; } set { mCursor = value; CursorChanged?.Invoke(this, EventArgs.Empty); } }
+        Cursor mCursor;
+        public event EventHandler CursorChanged;
         public Point MousePosition { get; set; }
         public MouseButtons MouseButtons { get; set; }
         public Keys ModifierKeys { get; set; }
