@@ -271,16 +271,12 @@ namespace AlveTra.Collaborative_Gantt_Chart
                 hub.Reconnected -= OnHubConnectionOnReconnected;
                 hub.Reconnecting -= OnHubConnectionOnReconnecting;
 
-                // The hub is disposed only while Connected is true, so a hub whose Start failed is
-                // not disposed here.
-                if (Connected)
+                // The hub is disposed whether or not its Start succeeded.
+                Task.Run(() =>
                 {
-                    Task.Run(() =>
-                    {
-                        hub.Dispose();
-                    });
-                    Connected = false;
-                }
+                    hub.Dispose();
+                });
+                Connected = false;
             }
         }
 
@@ -308,10 +304,11 @@ namespace AlveTra.Collaborative_Gantt_Chart
             {
                 return Task.Run(() =>
                 {
-                    // Any request in the last 10 seconds counts as activity, so the check passes
-                    // and the timer keeps ticking each second; otherwise the timer stops before
-                    // the warning dialog opens, so the dialog is shown only once per idle period.
-                    if ((DateTime.Now - _timeStampLastRequest).TotalSeconds < 10)
+                    // Any request within the inactivity period counts as activity, so the check
+                    // passes and the timer keeps ticking each second; otherwise the timer stops
+                    // before the warning dialog opens, so the dialog is shown only once per idle
+                    // period.
+                    if ((DateTime.Now - _timeStampLastRequest).TotalSeconds < SecondsForInactivity)
                         return;
 
                     _timerCheckTimeStamp.Stop();
@@ -340,9 +337,9 @@ namespace AlveTra.Collaborative_Gantt_Chart
             {
                 timerForDialog.Stop();
                 _autoCloseDialog.CloseDialog();
-                // Choosing Yes resumes the idle check. The one-second interval means the next
-                // check runs about a second later, and it stops again unless a request has been
-                // made since.
+                // Choosing Yes counts as activity and resumes the idle check, so the next warning
+                // comes only after another full inactivity period.
+                _timeStampLastRequest = DateTime.Now;
                 _timerCheckTimeStamp.Start();
             });
 

@@ -28,7 +28,7 @@ namespace AlveTra.Collaborative_Gantt_Chart {
 
     public override void Fill(MPPFile mFile, string ViewName) {
       if (!CollaborationManager.Instance.Connected) {
-        base.Fill(mFile, View.Name);
+        base.Fill(mFile, ViewName);
       } else {
         CollaborationManager.Instance.UpdateTaskOtherFields(true);
       }

@@ -403,7 +403,7 @@ namespace AlveTra.Gantt_Chart
 				mMTimescaleRect.X = mMStartXOld + 2 * piff + mStartPoint.X;
 				mMTimescaleRect.Width = mMStartX - mMStartXOld - 4 * piff;
 
-				mMText = mDatePattern.GetTimescaleText(mTimescale.MiddleTier.Label, mMStart, MEarliestStart, mProjectFinish);
+				mMText = mDatePattern.GetTimescaleText(mTimescale.MiddleTier.Label, mMStart, mTimescale.MiddleTier.Label == (int)TimescaleLabelTypes.ScheduleFinish && Global.app.mFile != null ? Global.app.mFile.ProjectHeader.SavedStartDate : MEarliestStart, mProjectFinish);
 				if (mTimescale.MiddleTier.TickLines && mTimescale.ShowMiddleTier)
 				{
 					g.DrawLine(Pens.Gray, mMStartX - piff + mStartPoint.X
@@ -451,6 +451,10 @@ namespace AlveTra.Gantt_Chart
 				}
 				if (mTimescale.ShowBottomTier)
 				{
+					g.DrawLine(titleGridColorPen, 0f + mStartPoint.X
+						,mTimescale.TopBottomTier * yZoom / 100f - piff + mStartPoint.Y
+						,ebx - piff + mStartPoint.X
+						,mTimescale.TopBottomTier * yZoom / 100f - piff + mStartPoint.Y);
 					g.DrawLine(titleGridColorPen, 0f + mStartPoint.X
 						,mTimescale.BottomBottomTier * yZoom / 100f - piff + mStartPoint.Y
 						,ebx - piff + mStartPoint.X
@@ -510,13 +514,14 @@ namespace AlveTra.Gantt_Chart
 			{
 				mRes.Y = mRes.Y + 1;
 			}
-			if (!mTimescale.ShowMiddleTier)
+			if (!mTimescale.ShowMiddleTier && mRes.Y >= 1)
 			{
 				mRes.Y = mRes.Y + 1;
 			}
 			// Tier rows are counted from the top, so hiding the top tier shifts every visible row
 			// up by one: with the top tier hidden, row 0 on screen is the middle tier (1), and
-			// with both top and middle hidden it is the bottom tier (2).
+			// with both top and middle hidden it is the bottom tier (2). Hiding only the middle
+			// tier leaves row 0 on the top tier and makes row 1 the bottom tier.
 			if (mRes.Y == (float)0)
 			{
 				foreach (PointF mItem in this.mTTipPoint)

@@ -490,9 +490,9 @@ namespace AlveTra.Gantt_Chart
                 RectangleF saveClip;
                 RectangleF newClip;
                 int HeaderHeight = HeaderHeight100Percent * Zoom.Y / 100;
-                // The task area height uses the unscaled header height, while the header is drawn
-                // at the scaled height.
-                float taskPrintHeight = pHeight - HeaderHeight100Percent;
+                // The task area takes the page height left below the header, drawn at the scaled
+                // height.
+                float taskPrintHeight = pHeight - HeaderHeight;
                 PseudoDrawing.SizeF printSize;
                 PseudoDrawing.PointF GanttPoint;
                 if (mPrevLine != startTask || mPrintHead == null)
@@ -1166,7 +1166,7 @@ namespace AlveTra.Gantt_Chart
                             // its Middle is left unchanged.
                             if (!Double.IsNaN(gm))
                             {
-                                x = (float)(((psDate.Ticks - mSDate.Ticks) / 864000000000L - gm) * mUnitSize);
+                                x = (float)(((psDate.Ticks - mSDate.Ticks) / 864000000000.0 - gm) * mUnitSize);
                                 x += (float)mPoint.X;
                                 float py = (y - mTaskHeight + (mTaskHeight - mView.GLayout.BarHeight * Zoom.Y / 100f) / 2.0f);
                                 PseudoDrawing.PointF xmPoint = new PseudoDrawing.PointF(x, py);
@@ -1603,7 +1603,7 @@ namespace AlveTra.Gantt_Chart
         }
 
         /// <summary>
-        /// Maps a pixel y to the real row index, walking shown rows from the vScroll-th row.
+        /// Maps a pixel y to the real row index, walking shown rows from the vScroll-th shown row.
         /// Heights here are unscaled. Returns -1 when y is below the rows that fit or beyond the
         /// list.
         /// </summary>
@@ -1619,7 +1619,7 @@ namespace AlveTra.Gantt_Chart
                     visibleRows += mView.TextTop[i1] + mView.TextBottom[i1];
                 }
                 int current = 0;
-                int i = height;
+                int i = 0;
 
                 int index = -1;
 
@@ -1629,7 +1629,7 @@ namespace AlveTra.Gantt_Chart
                     if (mCollapsed[i].Level == 0)
                     {
                         index++;
-                        if (i >= height)
+                        if (mCollapsed[i].Index >= height)
                         {
                             t = (Task)AllTasks[i];
                             int r = 0;

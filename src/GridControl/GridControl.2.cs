@@ -165,13 +165,13 @@ namespace AlveTra.GridControl
                                             {
                                                 SelectRow(TRowsEmpty[I]);
                                             }
-                                            if (e.Y <= TColumns.Height)
+                                            if (row1 >= 0 && e.Y <= TColumns.Height)
                                             {
                                                 EnsureVisible(row1 > 0 ? TRowsEmpty[row1 - 1] : TRowsEmpty[row1]);
                                                 if (row1 == 0 && TRows.Count > 0) // Scroll to last control/row in TRows if it's empty
                                                     EnsureVisible(TRows[TRows.Count - 1]);
                                             }
-                                            else
+                                            else if (row1 >= 0)
                                             {
                                                 EnsureVisible(row1 < TRowsEmpty.Count - 1 ? TRowsEmpty[row1 + 1] : TRowsEmpty[row1]);
 

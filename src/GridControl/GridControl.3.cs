@@ -19,7 +19,7 @@ namespace AlveTra.GridControl
             // A Ctrl release can be missed between key events, so a stale KeyControl flag is
             // cleared here before the click is handled. The screen is then redrawn without the
             // Ctrl state.
-            if (ModifierKeys != Keys.Control && KeyControl)
+            if ((ModifierKeys & Keys.Control) != Keys.Control && KeyControl)
             {
                 KeyControl = false;
                 ScreenControlParent.RefreshScreen(ShouldRefreshScreen: true);
@@ -232,12 +232,12 @@ namespace AlveTra.GridControl
                                                         // assigned second.
                                                         hyperlink = ((TCell)TRows_row.Cells[column]).Text;
                                                     }
-                                                    // Whether to warn depends on the item's own
-                                                    // HyperlinkHref, and the warning text shows that
+                                                    // Whether to warn depends on the address that is
+                                                    // followed, and the warning text shows that
                                                     // address in place of $URL$.
-                                                    if (task.isHyperlinkHrefDangerous)
+                                                    if (MPPFile.IsDangerousLink(hyperlink))
                                                     {
-                                                        bool? result = ShowYesNoMessageBox?.Invoke(msgHyperlinkWarning.Replace("$URL$", task.HyperlinkHref), Global.ProductName);
+                                                        bool? result = ShowYesNoMessageBox?.Invoke(msgHyperlinkWarning.Replace("$URL$", hyperlink), Global.ProductName);
                                                         // When no message box handler is attached, the
                                                         // result is null and the link is not opened.
                                                         if (result.HasValue && result.Value == true)
@@ -252,8 +252,7 @@ namespace AlveTra.GridControl
                                                 }
 
                                                 // Resource rows follow the same rules as task rows,
-                                                // reading the href and the danger flag from the
-                                                // Resource.
+                                                // reading the href from the Resource.
                                                 if (TRows_row.Tag is Resource)
                                                 {
                                                     Resource resource = TRows_row.Tag as Resource;
@@ -265,9 +264,9 @@ namespace AlveTra.GridControl
                                                     {
                                                         hyperlink = ((TCell)TRows_row.Cells[column]).Text;
                                                     }
-                                                    if (resource.isHyperlinkHrefDangerous)
+                                                    if (MPPFile.IsDangerousLink(hyperlink))
                                                     {
-                                                        bool? result = ShowYesNoMessageBox?.Invoke(msgHyperlinkWarning.Replace("$URL$", resource.HyperlinkHref), Global.ProductName);
+                                                        bool? result = ShowYesNoMessageBox?.Invoke(msgHyperlinkWarning.Replace("$URL$", hyperlink), Global.ProductName);
                                                         if (result.HasValue && result.Value == true)
                                                         {
                                                             FollowLink(hyperlink);
@@ -453,7 +452,7 @@ namespace AlveTra.GridControl
                             {
                                 // Blank rows are addressed by their own index in TRowsEmpty.
                                 row = GetEmptyRowAt(e.Y);
-                                if (!TRowsEmpty[row].Selected)
+                                if (row != -1 && !TRowsEmpty[row].Selected)
                                 {
                                     SelectRow(TRowsEmpty[row]);
                                 }
@@ -480,7 +479,7 @@ namespace AlveTra.GridControl
                             {
                                 row = GetEmptyRowAt(e.Y);
                                 int column = GetColumnAt(e.X);
-                                if (column != -1)
+                                if (column != -1 && row != -1)
                                 {
                                     Highlight = -1;
                                     if (!((TCell)TRowsEmpty[row].Cells[column]).Selected)
@@ -973,9 +972,9 @@ namespace AlveTra.GridControl
                             {
                                 TCell tmp = FocusedCell;
                                 // Home walks left from the anchor cell of the current press,
-                                // SelectedFirstCell, and stops before the first fixed column. When
-                                // there is no anchor, the focus stays where it is.
-                                FocusableCell = SelectedFirstCell;
+                                // SelectedFirstCell, or else from the focused cell, and stops
+                                // before the first fixed column.
+                                FocusableCell = SelectedFirstCell ?? FocusedCell;
                                 while (FocusableCell != null && !FocusableCell.PColumn.Fixed)
                                 {
                                     tmp = FocusableCell;
@@ -1140,7 +1139,8 @@ namespace AlveTra.GridControl
                 Handled = true;
             }
 
-            switch (keyData)
+            // Navigation strips Shift from keyData and keeps it in KeyShift, so it is put back here.
+            switch (KeyShift ? keyData | Keys.Shift : keyData)
             {
                 case (Keys.Alt | Keys.Shift | Keys.Oemplus):
                     ScreenControlParent.ExpandSelected();

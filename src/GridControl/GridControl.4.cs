@@ -147,6 +147,7 @@ public partial class GridControl : Screens.UserControl {
                 unicodeText.Append("\r\n");
             }
 
+            SetClipboardText?.Invoke(unicodeText.ToString());
             return true;
         
     } // function CopyToClipboard

@@ -387,6 +387,7 @@ namespace AlveTra.GridControl
                 }
                 else if (tRow.Tag is Resource)
                 {
+                    (tRow.Tag as Resource).Collapsed = false;
                     (tRow.Tag as Resource).CollapsedInResourceUsage = false;
                 }
             }

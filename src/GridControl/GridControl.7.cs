@@ -236,8 +236,11 @@ namespace AlveTra.GridControl
                     }
 
 
-                    titleHorPen = ScreenGantt.GetPen(mView.GGridlines.TitleHorizontal.Color, mView.GGridlines.TitleHorizontal.Type, mView.GGridlines.ColorRGB);
-                    titleVerPen = ScreenGantt.GetPen(mView.GGridlines.TitleVertical.Color, mView.GGridlines.TitleVertical.Type, mView.GGridlines.ColorRGB);
+                    if (mView != null)
+                    {
+                        titleHorPen = ScreenGantt.GetPen(mView.GGridlines.TitleHorizontal.Color, mView.GGridlines.TitleHorizontal.Type, mView.GGridlines.ColorRGB);
+                        titleVerPen = ScreenGantt.GetPen(mView.GGridlines.TitleVertical.Color, mView.GGridlines.TitleVertical.Type, mView.GGridlines.ColorRGB);
+                    }
 
                     cell.Draw(g, x, y, true, Zoom.X, Zoom.Y, vPen, hPen, true, true, titleHorPen, titleVerPen, null);
                     //paint header of this cell

@@ -502,8 +502,9 @@ namespace AlveTra.GridControl
 
         /// <summary>
         /// Works only in HPPMode. With more than one selected row, the whole set is outdented;
-        /// otherwise only the focused row is. m_IsInIndentOutdent marks the operation and is left
-        /// set on the early returns below.
+        /// otherwise only the focused row is. m_IsInIndentOutdent marks the operation; it is
+        /// cleared when the project summary task refuses it, and left set on the other early
+        /// returns below.
         /// </summary>
         public void OutdentSelected(int levels = 1)
         {
@@ -538,6 +539,7 @@ namespace AlveTra.GridControl
                             if (ShowMessageBox != null)
                                 ShowMessageBox(mFile.Lang.ValueForKeyNewLine("kIndentOutdent_ProjectSummary_Error")
                                     , Global.ProductName);
+                            m_IsInIndentOutdent = false;
                             return;
                         }
                     }
@@ -562,6 +564,7 @@ namespace AlveTra.GridControl
                         if (ShowMessageBox != null)
                             ShowMessageBox(mFile.Lang.ValueForKeyNewLine("kIndentOutdent_ProjectSummary_Error")
                                 , Global.ProductName);
+                        m_IsInIndentOutdent = false;
                         return;
                     }
                 }
@@ -613,6 +616,7 @@ namespace AlveTra.GridControl
                             if (ShowMessageBox != null)
                                 ShowMessageBox(mFile.Lang.ValueForKeyNewLine("kIndentOutdent_ProjectSummary_Error")
                                     , Global.ProductName);
+                            m_IsInIndentOutdent = false;
                             return;
                         }
                     }
@@ -637,6 +641,7 @@ namespace AlveTra.GridControl
                         if (ShowMessageBox != null)
                             ShowMessageBox(mFile.Lang.ValueForKeyNewLine("kIndentOutdent_ProjectSummary_Error")
                                 , Global.ProductName);
+                        m_IsInIndentOutdent = false;
                         return;
                     }
                 }
@@ -901,6 +906,8 @@ namespace AlveTra.GridControl
             if (IsCollaborative)
             {
                 CollaborationManager.Instance.UpdateTaskOtherFields(false);
+                indexOldColumn = -1;
+                oldColumnGlobal = null;
                 return;
             }
             else

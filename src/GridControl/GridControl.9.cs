@@ -469,7 +469,7 @@ namespace AlveTra.GridControl
                 if (Global.app.mFile.AutoFilterActive)
                 {
                     _column.RightButton.FieldType = _column.FieldType;
-                    FocusedCell.PColumn.RightButton.Dispose();
+                    _column.RightButton.Dispose();
                 }
                 AutoFilter autoFilter = Global.app.upperView.View.AutoFilter;
 				ColumnAutoFilter columnAutoFilter = new ColumnAutoFilter(

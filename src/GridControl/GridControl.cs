@@ -256,6 +256,8 @@ namespace AlveTra.GridControl
 
 		public Action<string> OnFollowLink;
 
+		public Action<string> SetClipboardText;
+
 		ArrayList names = new ArrayList();
 
 		public int ZoomX = 100;

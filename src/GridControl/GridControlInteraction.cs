@@ -79,6 +79,7 @@ namespace AlveTra.GridControl
 						mCell.Selected = true;
 
 						SelectAreaOfCells(cellstart, mCell, false);
+						FocusedCell.Focused = true;
 					}
 					if (colStartSelected)
 						SelectColumns(false);
@@ -97,8 +98,13 @@ namespace AlveTra.GridControl
                     }
                 );
 
-			// The item under the row is recorded once so selection listeners see it.
-			if( !SelectedItems.Contains( mCell.PRow.Tag ) )
+			// The item under the row is recorded once so selection listeners see it, and dropped
+			// when Control takes the row's last selected cell out.
+			if( KeyControl && !mCell.Selected && !SelectedCells.Exists( c => ((TCell)c).PRow == mCell.PRow ) )
+			{
+				SelectedItems.Remove( mCell.PRow.Tag );
+			}
+			else if( !SelectedItems.Contains( mCell.PRow.Tag ) )
 			{
 				SelectedItems.Add( mCell.PRow.Tag );
 			}
@@ -622,7 +628,9 @@ namespace AlveTra.GridControl
 				}
 			}
 
-			if( !SelectedItems.Contains( mRow.Tag ) )
+			if( !mRow.Selected )
+				SelectedItems.Remove( mRow.Tag );
+			else if( !SelectedItems.Contains( mRow.Tag ) )
 				SelectedItems.Add( mRow.Tag );
 
 			RaiseSelectionChanged();

@@ -416,7 +416,7 @@ namespace AlveTra.GridControl
                                 }
                             }
 
-                            if (Global.app.activeView.View != null)
+                            if (Global.app.upperView.View != null)
                             {
                                 Velvario.MPPPCL.Mpp.ColumnAutoFilter col = Global.app.upperView.View.AutoFilter.Columns[this.FieldType] as Velvario.MPPPCL.Mpp.ColumnAutoFilter;
                                 // The title turns blue when its column's autofilter or tree filter
@@ -444,6 +444,7 @@ namespace AlveTra.GridControl
                         }
                     }
                 }
+                mFont.Dispose();
                 mFont = f;
 
                 bool AutoFilterOn = ParentGrid.mFile != null ? ParentGrid.mFile.AutoFilterActive && Global.app.upperView.View != null : false;
@@ -510,11 +511,11 @@ namespace AlveTra.GridControl
             }
             else
             {
-                // The disposed button stays referenced, so later calls see a non-null RightButton
-                // and reposition it rather than building a new one.
+                // The disposed button is dropped, so a later activation builds a new one.
                 if (RightButton != null)
                 {
                     RightButton.Dispose();
+                    RightButton = null;
                 }
             }
         }
@@ -534,7 +535,7 @@ namespace AlveTra.GridControl
         {
             Cells.Clear();
 
-            if (this.imageList != null)
+            if (this.imageList != null && this.imageList != ColumnImages)
             {
                 this.imageList.Dispose();
             }

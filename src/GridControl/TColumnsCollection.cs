@@ -75,7 +75,9 @@ namespace AlveTra.GridControl
         public void Refresh()
         {
             bool Fixed = true;
-            // Rebuilds every header from the table, dropping old headers without disposing them.
+            // Rebuilds every header from the table, disposing the old headers and their buttons.
+            DisposeRightButtons();
+            Dispose();
             this.Clear();
             foreach (Velvario.MPPPCL.Mpp.Column Column in mTable.Columns)
             {
@@ -83,12 +85,13 @@ namespace AlveTra.GridControl
                 Fixed = false;
             }
             this[0].Fixed = true;
+            Height = mHeight;
         }
 
         /// <summary>
         /// The column is removed first, then inserted at the target's new index, so it lands before
-        /// afterColumn. Remove also deletes its record from the table, and Insert does not add it
-        /// back.
+        /// afterColumn. Remove also deletes its record from the table, so it is put back there at
+        /// the same index.
         /// </summary>
         public void Move(TColumn mColumn, TColumn afterColumn)
         {
@@ -96,6 +99,7 @@ namespace AlveTra.GridControl
             {
                 Remove(mColumn);
                 Insert(IndexOf(afterColumn), mColumn);
+                mTable.Columns.Insert(IndexOf(mColumn), mColumn.GetColumnBase());
             }
         }
 

@@ -617,8 +617,7 @@ namespace AlveTra.GridControl
 
                             foreach (Velvario.MPPPCL.Mpp.ResourceAssignment mRA in mUnAssignments)
                             {
-                                // Tag2 takes the task's first assignment, not mRA itself.
-                                TRow rowsub = new TRow(ParentGrid, mRA.Task, lstColumns, row, mRA.Task.ResourceAssignments[0]);
+                                TRow rowsub = new TRow(ParentGrid, mRA.Task, lstColumns, row, mRA);
                                 this.Add(rowsub);
                             }
                         }

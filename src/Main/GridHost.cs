@@ -34,6 +34,7 @@ namespace AlveTra.Main
             grid.ShowMessageBox = (text, caption) => MessageBox.Show(FindForm(), text, caption);
             grid.ShowYesNoMessageBox = (text, caption) => MessageBox.Show(FindForm(), text, caption, MessageBoxButtons.YesNo) == DialogResult.Yes;
             grid.OnFollowLink = link => Process.Start(link);
+            grid.SetClipboardText = Clipboard.SetText;
             grid.EditControlChanged += control =>
             {
                 if (control == null)

@@ -42,7 +42,12 @@ namespace Program.Tests
             AutoFilterButton.SetActive(f.Screen, false);
             Assert.Equal(new[] { "A", "B", "A" }, Shown());
             f.PaintGrid();
-            Assert.False(f.Grid.TColumns[Name].RightButton.ButtonVisible);
+            Assert.False(button.ButtonVisible);
+            Assert.Null(f.Grid.TColumns[Name].RightButton);
+            AutoFilterButton.SetActive(f.Screen, true);
+            f.PaintGrid();
+            Assert.NotSame(button, f.Grid.TColumns[Name].RightButton);
+            Assert.True(f.Grid.TColumns[Name].RightButton.ButtonVisible);
         }
     }
 }

@@ -69,6 +69,10 @@ namespace Program.Tests
                         if (bmp.GetPixel(x, y).R < 100) dark++;
                 Assert.True(dark > 10, "tier " + tier + " has a label");
             }
+            int line = 0;
+            for (int x = 0; x < 400; x++)
+                if (bmp.GetPixel(x, 33).R < 200) line++;
+            Assert.True(line > 300, "a separator between the middle and bottom tiers");
             var tip = header.GetTipPoint(25, 40);
             Assert.Equal(new DateTime(2026, 12, 12).ToString("d"), header.GetTipText(tip));
             Assert.Equal("", header.GetTipText(header.GetTipPoint(5000, 40)));

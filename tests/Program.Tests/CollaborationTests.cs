@@ -37,9 +37,9 @@ namespace Program.Tests
             public void SetActionOnNo(Action action) { }
         }
 
-        static void Until(Func<bool> condition, string what)
+        static void Until(Func<bool> condition, string what, int seconds = 20)
         {
-            var end = DateTime.Now.AddSeconds(20);
+            var end = DateTime.Now.AddSeconds(seconds);
             while (!condition())
             {
                 Assert.True(DateTime.Now < end, "timed out waiting for " + what);
@@ -68,7 +68,8 @@ namespace Program.Tests
             manager.InvokeOnMainThread = a => a();
             bool undo = false;
             app.UndoRedoEnableChanged += (u, r) => undo = u;
-            manager.Init(screen, status, dialog, new Dialog());
+            var autoClose = new Dialog();
+            manager.Init(screen, status, dialog, autoClose);
             manager.Start(file, "Ann", "sample", 300);
 
             Until(() => dialog.Closed > 0 && !dialog.Shown, "the connection");
@@ -94,6 +95,9 @@ namespace Program.Tests
             Assert.Equal(AlveTra.PseudoDrawing.Color.FromArgb(unchecked((int)0xFF1E88E5)), cell.CollaborationColor);
             Assert.Equal("Bob", cell.TooltipInCollaborative);
 
+            manager.Disconnect();
+            manager.Start(file, "Ann", "sample", 2);
+            Until(() => autoClose.Shown, "the inactivity warning", 6);
             manager.Disconnect();
             manager.Start(file, "Ann", "nosuchfile", 300);
             Until(() => dialog.Shown && dialog.Text == "Can't open the file.", "the failure");

@@ -102,6 +102,15 @@ namespace Program.Tests
             f.Grid.ExpandAll();
             Assert.True(f.Grid.TRows[2].Visible);
             Assert.All(f.Screen.ganttControl.gantt.mCollapsed.Skip(1), c => Assert.Equal(0, c.Level));
+            f.Grid.SelectRow(f.Grid.TRows[0]);
+            f.Press(Keys.Alt | Keys.Shift | Keys.OemMinus);
+            Assert.False(f.Grid.TRows[1].Visible);
+            f.Press(Keys.Alt | Keys.Shift | Keys.Oemplus);
+            Assert.True(f.Grid.TRows[2].Visible);
+            f.Grid.SelectRow(f.Grid.TRows[1]);
+            f.Grid.KeyControl = true;
+            f.Grid.SelectRow(f.Grid.TRows[2]);
+            f.Grid.KeyControl = false;
             f.Grid.UnlinkTasks();
             Assert.Equal("", ((Task)f.File.TasksIDs[3]).Predecessors);
             f.Grid.OutdentSelected();

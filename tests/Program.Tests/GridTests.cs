@@ -80,6 +80,38 @@ namespace Program.Tests
             f.Grid.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, header.X + 10, 10, 0));
             f.Grid.OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, header.X + 10, 10, 0));
             Assert.Equal(new object[] { f.Grid.TColumns[Duration] }, f.Grid.SelectedColumns.ToArray());
+
+            var cellAt = f.Grid.GetCellLocation((TCell)f.Grid.TRows[1].Cells[Start]);
+            f.Grid.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, cellAt.X + 5, cellAt.Y + 5, 0));
+            f.Grid.OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, cellAt.X + 5, cellAt.Y + 5, 0));
+            f.Press(Keys.Home);
+            Assert.Same(f.Grid.TRows[1].Cells[1], f.Grid.FocusedCell);
+
+            f.Grid.Size = new AlveTra.PseudoDrawing.Size(600, 2000);
+            foreach (int x in new[] { 10, cellAt.X + 5 })
+            {
+                f.Grid.OnMouseDown(new MouseEventArgs(MouseButtons.Right, 1, x, 1990, 0));
+                f.Grid.OnMouseUp(new MouseEventArgs(MouseButtons.Right, 1, x, 1990, 0));
+            }
+        }
+
+        [Fact]
+        public void ControlClickingASelectedRowOrCellLeavesItOutOfTheDelete()
+        {
+            var f = WithTasks("A", "B", "C", "D", "E", "F");
+            void Toggle(Action<int> select, params int[] rows)
+            {
+                select(rows[0]);
+                f.Grid.KeyControl = true;
+                foreach (int row in rows.Skip(1))
+                    select(row);
+                f.Grid.KeyControl = false;
+                f.Grid.DeleteTask();
+            }
+            Toggle(r => f.Grid.SelectRow(f.Grid.TRows[r]), 0, 1, 2, 2);
+            Assert.Equal(new[] { "C", "D", "E", "F" }, f.Grid.TRows.Select(r => ((Task)r.Tag).Name));
+            Toggle(r => f.Grid.SelectCell((TCell)f.Grid.TRows[r].Cells[Name]), 0, 1, 2, 2);
+            Assert.Equal(new[] { "E", "F" }, f.Grid.TRows.Select(r => ((Task)r.Tag).Name));
         }
 
         [Fact]
