@@ -50,6 +50,8 @@ namespace Program.Tests
         [Fact]
         public void SharedEditsGoThroughTheServerAndComeBack()
         {
+            // The server's stand-in shares this process's thread pool, and each open stream holds a thread.
+            ThreadPool.SetMinThreads(32, 32);
             string folder = Path.Combine(Path.GetTempPath(), "collab-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/CollaborationServer/projects/sample.json"), Path.Combine(folder, "sample.json"));
