@@ -139,6 +139,9 @@ namespace Velvario.MPPPCL.Mpp
 
         public ViewData GetView(string name) { return Views.FirstOrDefault(v => v.Name == name); }
 
+        /// <summary>
+        /// A link that does not start with a web or mail scheme may run a program when followed.
+        /// </summary>
         public static bool IsDangerousLink(string href)
         {
             if (string.IsNullOrEmpty(href))

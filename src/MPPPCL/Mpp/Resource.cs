@@ -41,7 +41,6 @@ namespace Velvario.MPPPCL.Mpp
 
         public bool IsGroup { get { return false; } }
         public bool IsCreatedByAGroupStyle { get { return false; } }
-        public bool isHyperlinkHrefDangerous { get { return MPPFile.IsDangerousLink(HyperlinkHref); } }
 
         /// <summary>
         /// Every resource of this program is a work resource.

@@ -87,11 +87,6 @@ namespace Velvario.MPPPCL.Mpp
         public bool IsSubprojectLoaded { get; set; }
         public SubPrjInfo SubPrjInfo { get; set; }
 
-        /// <summary>
-        /// A link that does not start with a web or mail scheme may run a program when followed.
-        /// </summary>
-        public bool isHyperlinkHrefDangerous { get { return MPPFile.IsDangerousLink(HyperlinkHref); } }
-
         public string Predecessors
         {
             get { return string.Join(MPPRelationList.Separator.ToString(), PredecessorLinks.Select(r => r.ToString())); }
