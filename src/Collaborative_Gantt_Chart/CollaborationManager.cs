@@ -124,31 +124,31 @@ namespace AlveTra.Collaborative_Gantt_Chart
         /// The whole connect sequence runs off the calling thread. Any exception it raises is
         /// swallowed, so the dialog shows only the states set here.
         /// </summary>
-        private void ConnectInBackground(string name, string drive365FileId, bool reconect = false)
+        private void ConnectInBackground(string name, string drive365FileId, bool reconnect = false)
         {
             Task.Run(async () =>
             {
                 try
                 {
-                    _collaborationDialog.SetMainText(reconect ? _file.Lang.ValueForKey("kCollaborate_Reconnecting...") : _file.Lang.ValueForKey("kCollaborate_Loading..."));
+                    _collaborationDialog.SetMainText(reconnect ? _file.Lang.ValueForKey("kCollaborate_Reconnecting...") : _file.Lang.ValueForKey("kCollaborate_Loading..."));
                     _collaborationDialog.ConnectIsShown = false;
                     _collaborationDialog.ShowDialogNonBlocking();
 
                     var hub = _hubConnection;
                     // The old hub must be read before Connect replaces the field, or the handlers
                     // would be detached from the new connection instead of the old one.
-                    MakeSurePerviousHubIsClosed(hub);
+                    MakeSurePreviousHubIsClosed(hub);
 
                     // The timestamp is reset so the UpdateProject call inside Connect always
                     // downloads the full model, even if the server timestamp equals the last one
                     // seen.
                     _latestProjectModelTimeStamp = DateTime.MinValue;
 
-                    var resut = await Connect(name, drive365FileId);
+                    var result = await Connect(name, drive365FileId);
                     // Only Success returns early and leaves the dialog closed. Every failure
                     // disconnects first, so the closed-state dialog replaces the loading text
                     // rather than racing with a live hub.
-                    switch (resut.Item1)
+                    switch (result.Item1)
                     {
                         case ConnectResult.Success:
                             // Server push handlers are registered only after Connect has already
@@ -179,7 +179,7 @@ namespace AlveTra.Collaborative_Gantt_Chart
                             break;
                         case ConnectResult.FileOpenError:
                             Disconnect();
-                            var txt = resut.Item2.UserNameForExclusive == null ? _file.Lang.ValueForKey("kCollaborate_CantOpenFile") : string.Format(_file.Lang.ValueForKey("kCollaborate_ProjectIsOpenExclusiveBy"), resut.Item2.UserNameForExclusive);
+                            var txt = result.Item2.UserNameForExclusive == null ? _file.Lang.ValueForKey("kCollaborate_CantOpenFile") : string.Format(_file.Lang.ValueForKey("kCollaborate_ProjectIsOpenExclusiveBy"), result.Item2.UserNameForExclusive);
                             HubConnectionOnClosed(txt, false);
                             break;
                         case ConnectResult.NetworkError:
@@ -198,7 +198,7 @@ namespace AlveTra.Collaborative_Gantt_Chart
             });
         }
 
-        private void MakeSurePerviousHubIsClosed(HubConnection hub)
+        private void MakeSurePreviousHubIsClosed(HubConnection hub)
         {
             // The old hub is released only when a disconnect has been recorded. Its events are
             // detached first so that disposing it does not raise Closed and show the disconnect
@@ -441,10 +441,10 @@ namespace AlveTra.Collaborative_Gantt_Chart
                 // Only fields that TaskModel does not already carry are fetched. Fields the grid,
                 // filter, sort or bar styles need are requested separately.
                 var otherTaskFields = GetOtherFieldsWeNeed().Except(TaskModel.FieldTypes);
-                var otherTasFieldsList = new List<TaskOtherFields>();
+                var otherTaskFieldsList = new List<TaskOtherFields>();
                 if (otherTaskFields.Any())
                 {
-                    otherTasFieldsList = await GetOtherTaskFields(otherTaskFields);
+                    otherTaskFieldsList = await GetOtherTaskFields(otherTaskFields);
                 }
 
                 var undoRedo = projectModel.ProjectMetaDataModel;
@@ -459,7 +459,7 @@ namespace AlveTra.Collaborative_Gantt_Chart
                 {
                     try
                     {
-                        _convertor.UpdateMpp(projectModel, otherTasFieldsList);
+                        _convertor.UpdateMpp(projectModel, otherTaskFieldsList);
                     }
                     catch (Exception)
                     {
@@ -779,7 +779,7 @@ namespace AlveTra.Collaborative_Gantt_Chart
             var mppField = MPPField.CreateField(_file, ClassType.tsk, fieldType, text, true);
 
             // A field that fails parsing is dropped, so no shared object is built from it.
-            if (mppField is MPPField && !((MPPField)mppField).correct)
+            if (mppField is MPPField && !mppField.correct)
             {
                 mppField = null;
             }

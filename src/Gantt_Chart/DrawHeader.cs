@@ -88,8 +88,8 @@ namespace AlveTra.Gantt_Chart
             {
                 xZoom = 10;
             }
-            //Use this value for piff.
-			float piff = (yZoom / 100f) < 1 ? (yZoom / 100f) : 1;
+            // Line width follows yZoom but never exceeds 1 pixel.
+			float lineWidth = (yZoom / 100f) < 1 ? (yZoom / 100f) : 1;
 
 			this.mBTipText.Clear();
 			this.mBTipPoint.Clear();
@@ -217,19 +217,19 @@ namespace AlveTra.Gantt_Chart
             // with mBSize 30 the middle edge sits at -60.
             mMStartX = mBStartXOld - (int)((mBStart.Ticks - mMStart.Ticks) / mBack * mBSize);
             mBEndX =  mBStartXOld - (int)((mBStart.Ticks - mTStart.Ticks) / mBack * mBSize);
-			mTimescaleRect = new RectangleF(0,mTimescale.TopTopTier * yZoom / 100f + piff + mStartPoint.Y, 0, mTierHeight - piff);
+			mTimescaleRect = new RectangleF(0,mTimescale.TopTopTier * yZoom / 100f + lineWidth + mStartPoint.Y, 0, mTierHeight - lineWidth);
 			mSFT = new StringFormat();
 			mSFT.Alignment = (StringAlignment)mTimescale.TopTier.Align;
 			mSFT.FormatFlags = StringFormatFlags.LineLimit;
 			mSFT.Trimming = StringTrimming.Character;
 			
-			mMTimescaleRect = new RectangleF(0,mTimescale.TopMiddleTier * yZoom / 100f + piff + mStartPoint.Y, 0, mTierHeight - piff);
+			mMTimescaleRect = new RectangleF(0,mTimescale.TopMiddleTier * yZoom / 100f + lineWidth + mStartPoint.Y, 0, mTierHeight - lineWidth);
 			mSFM = new StringFormat();
 			mSFM.Alignment = (StringAlignment)mTimescale.MiddleTier.Align;
 			mSFM.FormatFlags = StringFormatFlags.LineLimit;
 			mSFM.Trimming = StringTrimming.Character;
 			
-			mBTimescaleRect = new RectangleF(0,mTimescale.TopBottomTier * yZoom / 100f + piff + mStartPoint.Y, 0, mTierHeight - piff);
+			mBTimescaleRect = new RectangleF(0,mTimescale.TopBottomTier * yZoom / 100f + lineWidth + mStartPoint.Y, 0, mTierHeight - lineWidth);
 			mSFB = new StringFormat();
 			mSFB.Alignment = (StringAlignment)mTimescale.BottomTier.Align;
 			mSFB.FormatFlags = StringFormatFlags.LineLimit;
@@ -245,7 +245,7 @@ namespace AlveTra.Gantt_Chart
 			if (mView != null)
 			{
 				gridColorPen = ScreenGantt.GetPen(mView.GGridlines.TitleVertical.Color, mView.GGridlines.TitleVertical.Type, mView.GGridlines.ColorRGB);
-				gridColorPen.Width = piff;
+				gridColorPen.Width = lineWidth;
 			}
 			
 			Pen titleGridColorPen = new Pen(Color.Gray);
@@ -253,7 +253,7 @@ namespace AlveTra.Gantt_Chart
 			if (mView != null)
 			{
 				titleGridColorPen = ScreenGantt.GetPen(mView.GGridlines.TitleHorizontal.Color, mView.GGridlines.TitleHorizontal.Type, mView.GGridlines.ColorRGB);
-				titleGridColorPen.Width = piff;
+				titleGridColorPen.Width = lineWidth;
 			}
 
 			for (int x = 0;x < mUnits; x++) 
@@ -268,28 +268,28 @@ namespace AlveTra.Gantt_Chart
 				mBStartXOld = mBStartX;
 				mBStartX = mBStartXOld + mBSize;
 
-				mBTimescaleRect.X = mBStartXOld + 2f * piff + mStartPoint.X;
-				mBTimescaleRect.Width = mBStartX - mBStartXOld - 4f * piff;
+				mBTimescaleRect.X = mBStartXOld + 2f * lineWidth + mStartPoint.X;
+				mBTimescaleRect.Width = mBStartX - mBStartXOld - 4f * lineWidth;
 
 				mBText = mDatePattern.GetTimescaleText(mTimescale.BottomTier.Label,mBStart, mTimescale.BottomTier.Label == (int)TimescaleLabelTypes.ScheduleFinish && Global.app.mFile != null ? Global.app.mFile.ProjectHeader.SavedStartDate : MEarliestStart, mProjectFinish);
 
 				if (mTimescale.BottomTier.TickLines && mTimescale.ShowBottomTier)
 				{
-					g.DrawLine(gridColorPen, mBStartX - piff + mStartPoint.X 
+					g.DrawLine(gridColorPen, mBStartX - lineWidth + mStartPoint.X 
 						,mTimescale.TopBottomTier * yZoom / 100f + mStartPoint.Y
-						,mBStartX - piff + mStartPoint.X
-						,mTimescale.BottomBottomTier * yZoom / 100f - piff + mStartPoint.Y);
+						,mBStartX - lineWidth + mStartPoint.X
+						,mTimescale.BottomBottomTier * yZoom / 100f - lineWidth + mStartPoint.Y);
 
 				}
 				if (mTimescale.ShowBottomTier)
 				{
                     if (Global.Platform == Platform.Windows || Global.Platform == Platform.IOS)
-						g.DrawString(mBText,mBottomFont,mBBrush, new RectangleF(mBTimescaleRect.X - piff, mBTimescaleRect.Y, mBTimescaleRect.Width, mBTimescaleRect.Height),mSFB,0,forPrinting);
+						g.DrawString(mBText,mBottomFont,mBBrush, new RectangleF(mBTimescaleRect.X - lineWidth, mBTimescaleRect.Y, mBTimescaleRect.Width, mBTimescaleRect.Height),mSFB,0,forPrinting);
 					else
 						g.DrawString(mBText,mBottomFont,mBBrush,mBTimescaleRect,mSFB);
 				}
 
-				this.mBTipPoint.Add(new PointF(mBStartXOld, mBStartX - piff));
+				this.mBTipPoint.Add(new PointF(mBStartXOld, mBStartX - lineWidth));
 				this.mBTipText.Add(mBStart.ToString("d"));
 
 				mBStart = mBEnd;
@@ -304,17 +304,17 @@ namespace AlveTra.Gantt_Chart
 					mEndX = mBEndX;
 					mBEndX = mBStartX + (int)(mCount * mBSize);
 
-					mTimescaleRect.X = mEndX + 2 * piff + mStartPoint.X;
-					mTimescaleRect.Width = mBEndX - mEndX - 4 * piff;
+					mTimescaleRect.X = mEndX + 2 * lineWidth + mStartPoint.X;
+					mTimescaleRect.Width = mBEndX - mEndX - 4 * lineWidth;
 
 					mTText = mDatePattern.GetTimescaleText(mTimescale.TopTier.Label,mTStart, mTimescale.TopTier.Label == (int)TimescaleLabelTypes.ScheduleFinish && Global.app.mFile != null ? Global.app.mFile.ProjectHeader.SavedStartDate : MEarliestStart, mProjectFinish);
 
 					if (mTimescale.TopTier.TickLines && mTimescale.ShowTopTier)
 					{
-						g.DrawLine(gridColorPen, mBEndX - piff + mStartPoint.X
+						g.DrawLine(gridColorPen, mBEndX - lineWidth + mStartPoint.X
 							,mTimescale.TopTopTier * yZoom / 100f + mStartPoint.Y
-							,mBEndX - piff + mStartPoint.X
-							,mTimescale.BottomTopTier * yZoom / 100f - piff + mStartPoint.Y);
+							,mBEndX - lineWidth + mStartPoint.X
+							,mTimescale.BottomTopTier * yZoom / 100f - lineWidth + mStartPoint.Y);
 
 					}
 					if (mTimescale.ShowTopTier)
@@ -323,7 +323,7 @@ namespace AlveTra.Gantt_Chart
 
 					}
 
-					this.mTTipPoint.Add(new PointF(mEndX, mBEndX - piff));
+					this.mTTipPoint.Add(new PointF(mEndX, mBEndX - lineWidth));
 					this.mTTipText.Add(mTStart.ToString("d") + " - " + mTEnd.ToString("d"));
 
 					mTStart = mTEnd;
@@ -340,17 +340,17 @@ namespace AlveTra.Gantt_Chart
 					mMStartXOld = mMStartX;
 					mMStartX = mBStartX + (int)(mCount * mBSize);
 
-					mMTimescaleRect.X = mMStartXOld + 2 * piff + mStartPoint.X;
-					mMTimescaleRect.Width = mMStartX - mMStartXOld - 4 * piff;
+					mMTimescaleRect.X = mMStartXOld + 2 * lineWidth + mStartPoint.X;
+					mMTimescaleRect.Width = mMStartX - mMStartXOld - 4 * lineWidth;
 
 					mMText = mDatePattern.GetTimescaleText(mTimescale.MiddleTier.Label,mMStart, mTimescale.MiddleTier.Label == (int)TimescaleLabelTypes.ScheduleFinish && Global.app.mFile != null ? Global.app.mFile.ProjectHeader.SavedStartDate :MEarliestStart, mProjectFinish);
 
 					if (mTimescale.MiddleTier.TickLines && mTimescale.ShowMiddleTier)
 					{
-						g.DrawLine(gridColorPen, mMStartX - piff + mStartPoint.X
+						g.DrawLine(gridColorPen, mMStartX - lineWidth + mStartPoint.X
 										,mTimescale.TopMiddleTier * yZoom / 100f + mStartPoint.Y 
-										,mMStartX - piff + mStartPoint.X
-										,mTimescale.BottomMiddleTier * yZoom / 100f - piff + mStartPoint.Y);
+										,mMStartX - lineWidth + mStartPoint.X
+										,mTimescale.BottomMiddleTier * yZoom / 100f - lineWidth + mStartPoint.Y);
 
 					}
 					if (mTimescale.ShowMiddleTier)
@@ -358,7 +358,7 @@ namespace AlveTra.Gantt_Chart
 						g.DrawString(mMText,mMiddleFont,mMBrush,mMTimescaleRect,mSFM,0,forPrinting);
 					}
 
-					this.mMTipPoint.Add(new PointF(mMStartXOld, mMStartX - piff));
+					this.mMTipPoint.Add(new PointF(mMStartXOld, mMStartX - lineWidth));
 					this.mMTipText.Add(mMStart.ToString("d") + " - " + mMEnd.ToString("d"));
 
 					mMStart = mMEnd;
@@ -374,17 +374,17 @@ namespace AlveTra.Gantt_Chart
 				mCount = (mTEnd.Ticks - mBStart.Ticks) / mBack;
 				mEndX = mBEndX;
 				mBEndX = mBStartX + (int)(mCount * mBSize);
-				mTimescaleRect.X = mEndX + 2 * piff + mStartPoint.X;
-				mTimescaleRect.Width = mBEndX - mEndX - 4 * piff;
+				mTimescaleRect.X = mEndX + 2 * lineWidth + mStartPoint.X;
+				mTimescaleRect.Width = mBEndX - mEndX - 4 * lineWidth;
 
 				mTText = mDatePattern.GetTimescaleText(mTimescale.TopTier.Label,mTStart, mTimescale.TopTier.Label == (int)TimescaleLabelTypes.ScheduleFinish && Global.app.mFile != null ? Global.app.mFile.ProjectHeader.SavedStartDate : MEarliestStart,mProjectFinish);
 				
 				if (mTimescale.TopTier.TickLines && mTimescale.ShowTopTier)
 				{
-					g.DrawLine(Pens.Gray, mBEndX - piff + mStartPoint.X
+					g.DrawLine(Pens.Gray, mBEndX - lineWidth + mStartPoint.X
 						,0f + mStartPoint.Y 
-						,mBEndX - piff + mStartPoint.X
-						,mTierHeight - piff  + mStartPoint.Y);
+						,mBEndX - lineWidth + mStartPoint.X
+						,mTierHeight - lineWidth  + mStartPoint.Y);
 				}
 				if (mTimescale.ShowTopTier)
 				{
@@ -392,7 +392,7 @@ namespace AlveTra.Gantt_Chart
 
 				}
 
-				this.mTTipPoint.Add(new PointF(mEndX, mBEndX - piff));
+				this.mTTipPoint.Add(new PointF(mEndX, mBEndX - lineWidth));
 				this.mTTipText.Add(mTStart.ToString("d") + " - " + mTEnd.ToString("d"));
 			}
 			if (!mTopE)
@@ -400,16 +400,16 @@ namespace AlveTra.Gantt_Chart
 				mCount = (mMEnd.Ticks - mBStart.Ticks) / mBack;
 				mMStartXOld = mMStartX;
 				mMStartX = mBStartX + (int)(mCount * mBSize);
-				mMTimescaleRect.X = mMStartXOld + 2 * piff + mStartPoint.X;
-				mMTimescaleRect.Width = mMStartX - mMStartXOld - 4 * piff;
+				mMTimescaleRect.X = mMStartXOld + 2 * lineWidth + mStartPoint.X;
+				mMTimescaleRect.Width = mMStartX - mMStartXOld - 4 * lineWidth;
 
 				mMText = mDatePattern.GetTimescaleText(mTimescale.MiddleTier.Label, mMStart, mTimescale.MiddleTier.Label == (int)TimescaleLabelTypes.ScheduleFinish && Global.app.mFile != null ? Global.app.mFile.ProjectHeader.SavedStartDate : MEarliestStart, mProjectFinish);
 				if (mTimescale.MiddleTier.TickLines && mTimescale.ShowMiddleTier)
 				{
-					g.DrawLine(Pens.Gray, mMStartX - piff + mStartPoint.X
+					g.DrawLine(Pens.Gray, mMStartX - lineWidth + mStartPoint.X
 									,0f + mStartPoint.Y 
-									,mMStartX - piff + mStartPoint.X
-									,mTierHeight - piff + mStartPoint.Y);
+									,mMStartX - lineWidth + mStartPoint.X
+									,mTierHeight - lineWidth + mStartPoint.Y);
 
 				}
 				if (mTimescale.ShowMiddleTier)
@@ -418,7 +418,7 @@ namespace AlveTra.Gantt_Chart
 
 				}
 
-				this.mMTipPoint.Add(new PointF(mMStartXOld, mMStartX - piff));
+				this.mMTipPoint.Add(new PointF(mMStartXOld, mMStartX - lineWidth));
 				this.mMTipText.Add(mMStart.ToString("d") + " - " + mMEnd.ToString("d"));
 			}
 
@@ -428,37 +428,37 @@ namespace AlveTra.Gantt_Chart
 				if (mTimescale.ShowTopTier)
 				{
 					g.DrawLine(titleGridColorPen, 0f + mStartPoint.X
-						,mTimescale.TopTopTier * yZoom / 100f - piff + mStartPoint.Y
-						,ebx - piff + mStartPoint.X
-						,mTimescale.TopTopTier * yZoom / 100f - piff + mStartPoint.Y);
+						,mTimescale.TopTopTier * yZoom / 100f - lineWidth + mStartPoint.Y
+						,ebx - lineWidth + mStartPoint.X
+						,mTimescale.TopTopTier * yZoom / 100f - lineWidth + mStartPoint.Y);
 					g.DrawLine(titleGridColorPen, 0f + mStartPoint.X
-						,mTimescale.BottomTopTier * yZoom / 100f - piff + mStartPoint.Y
-						,ebx - piff + mStartPoint.X
-						,mTimescale.BottomTopTier * yZoom / 100f - piff + mStartPoint.Y);
+						,mTimescale.BottomTopTier * yZoom / 100f - lineWidth + mStartPoint.Y
+						,ebx - lineWidth + mStartPoint.X
+						,mTimescale.BottomTopTier * yZoom / 100f - lineWidth + mStartPoint.Y);
 				}
 				// A middle tier separator is drawn only when it is the sole visible tier;
 				// otherwise the top and bottom tier lines already mark its edges.
 				if (mTimescale.ShowMiddleTier && !mTimescale.ShowTopTier && !mTimescale.ShowBottomTier)
 				{
 					g.DrawLine(titleGridColorPen, 0f + mStartPoint.X
-						,mTimescale.TopMiddleTier * yZoom / 100f - piff + mStartPoint.Y
-						,ebx - piff + mStartPoint.X
-						,mTimescale.TopMiddleTier * yZoom / 100f - piff + mStartPoint.Y);
+						,mTimescale.TopMiddleTier * yZoom / 100f - lineWidth + mStartPoint.Y
+						,ebx - lineWidth + mStartPoint.X
+						,mTimescale.TopMiddleTier * yZoom / 100f - lineWidth + mStartPoint.Y);
 					g.DrawLine(titleGridColorPen, 0f + mStartPoint.X
-						,mTimescale.BottomMiddleTier * yZoom / 100f - piff + mStartPoint.Y
-						,ebx - piff + mStartPoint.X
-						,mTimescale.BottomMiddleTier * yZoom / 100f - piff + mStartPoint.Y);
+						,mTimescale.BottomMiddleTier * yZoom / 100f - lineWidth + mStartPoint.Y
+						,ebx - lineWidth + mStartPoint.X
+						,mTimescale.BottomMiddleTier * yZoom / 100f - lineWidth + mStartPoint.Y);
 				}
 				if (mTimescale.ShowBottomTier)
 				{
 					g.DrawLine(titleGridColorPen, 0f + mStartPoint.X
-						,mTimescale.TopBottomTier * yZoom / 100f - piff + mStartPoint.Y
-						,ebx - piff + mStartPoint.X
-						,mTimescale.TopBottomTier * yZoom / 100f - piff + mStartPoint.Y);
+						,mTimescale.TopBottomTier * yZoom / 100f - lineWidth + mStartPoint.Y
+						,ebx - lineWidth + mStartPoint.X
+						,mTimescale.TopBottomTier * yZoom / 100f - lineWidth + mStartPoint.Y);
 					g.DrawLine(titleGridColorPen, 0f + mStartPoint.X
-						,mTimescale.BottomBottomTier * yZoom / 100f - piff + mStartPoint.Y
-						,ebx - piff + mStartPoint.X
-						,mTimescale.BottomBottomTier * yZoom / 100f - piff + mStartPoint.Y);
+						,mTimescale.BottomBottomTier * yZoom / 100f - lineWidth + mStartPoint.Y
+						,ebx - lineWidth + mStartPoint.X
+						,mTimescale.BottomBottomTier * yZoom / 100f - lineWidth + mStartPoint.Y);
 				}
 			}
 

@@ -716,7 +716,7 @@ namespace AlveTra.Gantt_Chart
         {
             int xZoom = Zoom.X;
             // Line width follows Zoom.Y but never exceeds 1 pixel.
-            float yZoom = Zoom.Y / 100.0f < 1 ? Zoom.Y / 100.0f : 1;
+            float lineWidth = Zoom.Y / 100.0f < 1 ? Zoom.Y / 100.0f : 1;
 
             int i = -1;
             int visibleCount = 0;
@@ -849,10 +849,10 @@ namespace AlveTra.Gantt_Chart
                         {
                             p = Common.DrawShape.ScreenGantt.GetPen(mView.GGridlines.GanttRows.Color, mView.GGridlines.GanttRows.Type, mView.GGridlines.ColorRGB);
                         }
-                        p.Width = yZoom;
+                        p.Width = lineWidth;
                         // The line is raised by its width so that it lies inside the row just
                         // finished.
-                        g.DrawLine(p, (float)g.ClipBounds.X, rowLinePosition - yZoom, areaWidth + g.ClipBounds.X, rowLinePosition - yZoom);
+                        g.DrawLine(p, (float)g.ClipBounds.X, rowLinePosition - lineWidth, areaWidth + g.ClipBounds.X, rowLinePosition - lineWidth);
 
                     }
                 }
@@ -889,8 +889,8 @@ namespace AlveTra.Gantt_Chart
                         {
                             p = Common.DrawShape.ScreenGantt.GetPen(mView.GGridlines.GanttRows.Color, mView.GGridlines.GanttRows.Type, mView.GGridlines.ColorRGB);
                         }
-                        p.Width = yZoom;
-                        g.DrawLine(p, (float)g.ClipBounds.X, greenLineYPosition - yZoom, areaWidth + g.ClipBounds.X, greenLineYPosition - yZoom);
+                        p.Width = lineWidth;
+                        g.DrawLine(p, (float)g.ClipBounds.X, greenLineYPosition - lineWidth, areaWidth + g.ClipBounds.X, greenLineYPosition - lineWidth);
                         
                     }
                 }
@@ -915,7 +915,7 @@ namespace AlveTra.Gantt_Chart
         {
             int xZoom = Zoom.X;
 
-            float yyu = Zoom.Y / 100.0f < 1 ? Zoom.Y / 100.0f : 1;
+            float lineWidth = Zoom.Y / 100.0f < 1 ? Zoom.Y / 100.0f : 1;
 
             int i = -1;
             int visibleCount = 0;
@@ -924,14 +924,14 @@ namespace AlveTra.Gantt_Chart
             float y;
             int mDateFormat = mView.GLayout.DateFormatType == 255 ? Global.app.OptionsViewDate.Default : mView.GLayout.DateFormatType;
 
-            PseudoDrawing.Pen p = new PseudoDrawing.Pen(PseudoDrawing.Color.Transparent, yyu);
+            PseudoDrawing.Pen p = new PseudoDrawing.Pen(PseudoDrawing.Color.Transparent, lineWidth);
             float areaWidth = AreaSize.Width;
             float areaHeight = AreaSize.Height;
 
 
             p = Common.DrawShape.ScreenGantt.GetPen(mView.GGridlines.BarRows.Color, mView.GGridlines.BarRows.Type, mView.GGridlines.ColorRGB);
 
-            p.Width = yyu;
+            p.Width = lineWidth;
             bool IsBlank = true;
             var clipRect = new RectangleF(mPoint, AreaSize);
             PseudoDrawing.SolidBrush backBrush = new PseudoDrawing.SolidBrush(PseudoDrawing.XPTheme.SystemColors_CellBackground);
@@ -1660,7 +1660,7 @@ namespace AlveTra.Gantt_Chart
             float mStartVisibleTask, float VisibleHeightPixels, DateTime mSDate,
             PseudoDrawing.Point Zoom, float mRowHeight)
         {
-            float yyu = Zoom.Y / 100.0f < 1 ? Zoom.Y / 100.0f : 1;
+            float lineWidth = Zoom.Y / 100.0f < 1 ? Zoom.Y / 100.0f : 1;
             allRelations.Clear();
             int xZoom = Zoom.X;
             // A count mismatch would index mCollapsed out of range, so a red message is drawn
@@ -1696,16 +1696,16 @@ namespace AlveTra.Gantt_Chart
                 }
 
 
-                float yyyy = 0;
+                float linkY = 0;
                 // Rows before the first visible one anchor one row above the area. Rows past the
                 // bottom anchor one row below it.
                 if (current == 0)
                 {
-                    yyyy = -mRowHeight;
+                    linkY = -mRowHeight;
                 }
                 if (current > VisibleHeightPixels)
                 {
-                    yyyy = VisibleHeightPixels + mRowHeight;
+                    linkY = VisibleHeightPixels + mRowHeight;
                 }
 
 
@@ -1742,7 +1742,7 @@ namespace AlveTra.Gantt_Chart
                         // already scaled.
                         if ((xTask.LinkRow.Contains(mView.Name) ? (int)xTask.LinkRow[mView.Name] : 0) == j)
                         {
-                            yyyy = current - de + de * Zoom.Y / 100;
+                            linkY = current - de + de * Zoom.Y / 100;
                         }
 
                         current += mRowHeight;
@@ -1760,7 +1760,7 @@ namespace AlveTra.Gantt_Chart
                 LinksStructure s = new LinksStructure();
                 s.mTask = xTask;
                 s.IndexInScreen = yStart;
-                s.Y = yyyy;
+                s.Y = linkY;
                 ll[total] = s;
             }
 
@@ -1955,17 +1955,17 @@ namespace AlveTra.Gantt_Chart
                                     if (startD >= 0 && y1 <= clientHeight + mPoint.Y)
                                     {
                                         r.AddLine(mEndX, y1, mXEnd, y1);
-                                        g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mEndX, y1, mXEnd, y1);
+                                        g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mEndX, y1, mXEnd, y1);
                                     }
                                     mYStart = y2 + mRowHeight / 2;
                                     // This adds a zero-length segment to the path, so the vertical
                                     // part is drawn but not in the hit region.
                                     r.AddLine(mXEnd, y1, mXEnd, y1);
-                                    g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mXEnd, y1, mXEnd, mYStart);
+                                    g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mXEnd, y1, mXEnd, mYStart);
                                     if (endD >= 0 && y2 <= clientHeight + mPoint.Y)
                                     {
                                         r.AddLine(mXEnd, mYStart, mXEnd - ArrowXLine, mYStart);
-                                        g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mXEnd, mYStart, mXEnd - ArrowXLine, mYStart);
+                                        g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mXEnd, mYStart, mXEnd - ArrowXLine, mYStart);
                                         triangle[0].X = mXEnd - ArrowXLine + ArrowYLine;
                                         triangle[0].Y = mYStart - ArrowXLineF / 2;
                                         triangle[1].X = mXEnd - ArrowXLine + ArrowYLine;
@@ -1993,12 +1993,12 @@ namespace AlveTra.Gantt_Chart
                                             mXEnd = (mStartX1 > mEndX ? mStartX1 : mEndX) - ArrowXLine;
                                             if (startD >= 0 && y1 <= clientHeight + mPoint.Y)
                                             {
-                                                g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mEndX, y1, mXEnd, y1);
+                                                g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mEndX, y1, mXEnd, y1);
                                             }
-                                            g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mStartX1 - ArrowXLine, y1, mStartX1 - ArrowXLine, y2 + mRowHeight / 2);
+                                            g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mStartX1 - ArrowXLine, y1, mStartX1 - ArrowXLine, y2 + mRowHeight / 2);
                                             if (endD >= 0 && y2 <= clientHeight + mPoint.Y)
                                             {
-                                                g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mStartX1 - ArrowXLine, y2 + mRowHeight / 2, mStartX1, y2 + mRowHeight / 2);
+                                                g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mStartX1 - ArrowXLine, y2 + mRowHeight / 2, mStartX1, y2 + mRowHeight / 2);
                                                 mXEnd = mStartX1;
                                                 mYStart = y2 + mRowHeight / 2;
                                                 triangle[0].X = mXEnd - mArrowY;
@@ -2019,19 +2019,19 @@ namespace AlveTra.Gantt_Chart
                                             int mUpOrDown = (startD < endD) ? 1 : -1;
                                             if (startD >= 0 && y1 <= clientHeight + mPoint.Y)
                                             {
-                                                g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mEndX, y1, mXEnd, y1);
+                                                g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mEndX, y1, mXEnd, y1);
                                             }
                                             if (startD >= 0 && y1 <= clientHeight + mPoint.Y)
                                             {
-                                                g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mXEnd, y1, mXEnd, y1 + mRowHeight / 2 * mUpOrDown);
+                                                g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mXEnd, y1, mXEnd, y1 + mRowHeight / 2 * mUpOrDown);
                                                 y1 += mRowHeight / 2 * mUpOrDown;
-                                                g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mStartX1 - ArrowXLine, y1, mXEnd, y1);
+                                                g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mStartX1 - ArrowXLine, y1, mXEnd, y1);
 
                                             }
                                             g.DrawLine(new PseudoDrawing.Pen(searchForRelation), mStartX1 - ArrowXLine, y1, mStartX1 - ArrowXLine, y2 + mRowHeight / 2);
                                             if (endD >= 0 && y2 <= clientHeight + mPoint.Y)
                                             {
-                                                g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mStartX1 - ArrowXLine, y2 + mRowHeight / 2, mStartX1, y2 + mRowHeight / 2);
+                                                g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mStartX1 - ArrowXLine, y2 + mRowHeight / 2, mStartX1, y2 + mRowHeight / 2);
                                                 mXEnd = mStartX1;
                                                 mYStart = y2 + mRowHeight / 2;
                                                 triangle[0].X = mXEnd - mArrowY;
@@ -2053,7 +2053,7 @@ namespace AlveTra.Gantt_Chart
                                         if (startD >= 0 && y1 <= clientHeight + mPoint.Y)
                                         {
                                             r.AddLine(mEndX, y1, mXEnd, y1);
-                                            g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mEndX, y1, mXEnd, y1);
+                                            g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mEndX, y1, mXEnd, y1);
                                         }
                                         // Unless the successor starts more than two arrow offsets
                                         // left of the predecessor's end, the line drops straight
@@ -2066,7 +2066,7 @@ namespace AlveTra.Gantt_Chart
                                             // row. Going up, it stops one row lower, at that row's
                                             // bottom.
                                             float mUpOrDown = startD < endD ? 0 : mRowHeight;
-                                            g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mXEnd, y1, mXEnd, y2 + mUpOrDown);
+                                            g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mXEnd, y1, mXEnd, y2 + mUpOrDown);
                                             if (endD >= 0 && y2 <= clientHeight + mPoint.Y)
                                             {
                                                 int mUp = startD < endD ? 1 : -1;
@@ -2087,17 +2087,17 @@ namespace AlveTra.Gantt_Chart
                                             if (startD >= 0 && y1 <= clientHeight + mPoint.Y)
                                             {
                                                 r.AddLine(mXEnd, y1, mXEnd, y1 + mRowHeight / 2 * mUpOrDown);
-                                                g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mXEnd, y1, mXEnd, y1 + mRowHeight / 2 * mUpOrDown);
+                                                g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mXEnd, y1, mXEnd, y1 + mRowHeight / 2 * mUpOrDown);
                                                 y1 += mRowHeight / 2 * mUpOrDown;
                                                 r.AddLine(mStartX1 - ArrowXLine, y1, mXEnd, y1);
-                                                g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mStartX1 - ArrowXLine, y1, mXEnd, y1);
+                                                g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mStartX1 - ArrowXLine, y1, mXEnd, y1);
                                             }
                                             r.AddLine(mStartX1 - ArrowXLine, y1, mStartX1 - ArrowXLine, y2 + mRowHeight / 2);
-                                            g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mStartX1 - ArrowXLine, y1, mStartX1 - ArrowXLine, y2 + mRowHeight / 2);
+                                            g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mStartX1 - ArrowXLine, y1, mStartX1 - ArrowXLine, y2 + mRowHeight / 2);
                                             if (endD >= 0 && y2 <= clientHeight + mPoint.Y)
                                             {
                                                 r.AddLine(mStartX1 - ArrowXLine, y2 + mRowHeight / 2, mStartX1, y2 + mRowHeight / 2);
-                                                g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mStartX1 - ArrowXLine, y2 + mRowHeight / 2, mStartX1, y2 + mRowHeight / 2);
+                                                g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mStartX1 - ArrowXLine, y2 + mRowHeight / 2, mStartX1, y2 + mRowHeight / 2);
                                                 mXEnd = mStartX1;
                                                 mYStart = y2 + mRowHeight / 2;
                                                 triangle[0].X = mXEnd - mArrowY;
@@ -2121,17 +2121,17 @@ namespace AlveTra.Gantt_Chart
                                     mXEnd = mStartX - ArrowXLine;
                                     if (startD >= 0 && y1 <= clientHeight + mPoint.Y)
                                     {
-                                        g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mStartX, y1, mXEnd, y1);
-                                        g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mXEnd, y1, mXEnd, startD < endD ? y1 + mRowHeight / 2 : y1 - mRowHeight / 2);
-                                        g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mXEnd, startD < endD ? y1 + mRowHeight / 2 : y1 - mRowHeight / 2, mEndX1 + ArrowXLine, startD < endD ? y1 + mRowHeight / 2 : y1 - mRowHeight / 2);
+                                        g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mStartX, y1, mXEnd, y1);
+                                        g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mXEnd, y1, mXEnd, startD < endD ? y1 + mRowHeight / 2 : y1 - mRowHeight / 2);
+                                        g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mXEnd, startD < endD ? y1 + mRowHeight / 2 : y1 - mRowHeight / 2, mEndX1 + ArrowXLine, startD < endD ? y1 + mRowHeight / 2 : y1 - mRowHeight / 2);
                                     }
                                     y1 = startD < endD ? y1 + mRowHeight / 2 : y1 - mRowHeight / 2;
                                     mXEnd = mEndX1 + ArrowXLine;
                                     mYStart = y2 + mRowHeight / 2;
-                                    g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mXEnd, y1, mXEnd, mYStart);
+                                    g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mXEnd, y1, mXEnd, mYStart);
                                     if (endD >= 0 && y2 <= clientHeight + mPoint.Y)
                                     {
-                                        g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mXEnd, mYStart, mXEnd - ArrowXLine, mYStart);
+                                        g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mXEnd, mYStart, mXEnd - ArrowXLine, mYStart);
                                         triangle[0].X = mXEnd - ArrowXLine + ArrowYLine;
                                         triangle[0].Y = mYStart - ArrowXLineF / 2;
                                         triangle[1].X = mXEnd - ArrowXLine + ArrowYLine;
@@ -2150,13 +2150,13 @@ namespace AlveTra.Gantt_Chart
                                     mXEnd = (mStartX1 < mStartX ? mStartX1 : mStartX) - ArrowXLine;
                                     if (startD >= 0 && y1 <= clientHeight + mPoint.Y)
                                     {
-                                        g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mStartX, y1, mXEnd, y1);
+                                        g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mStartX, y1, mXEnd, y1);
                                     }
                                     mYStart = y2 + mRowHeight / 2;
-                                    g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mXEnd, y1, mXEnd, mYStart);
+                                    g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mXEnd, y1, mXEnd, mYStart);
                                     if (endD >= 0 && y2 <= clientHeight + mPoint.Y)
                                     {
-                                        g.DrawLine(new PseudoDrawing.Pen(searchForRelation, yyu), mXEnd, mYStart, mStartX1, mYStart);
+                                        g.DrawLine(new PseudoDrawing.Pen(searchForRelation, lineWidth), mXEnd, mYStart, mStartX1, mYStart);
                                         mXEnd = mStartX1 - ArrowXLine;
 
                                         triangle[0].X = mXEnd + ArrowXLine - ArrowYLine;
@@ -2668,16 +2668,16 @@ namespace AlveTra.Gantt_Chart
                 {
                     mCollapsed[index + mDStart + i].Level--;
                 }
-                int masx = -1;
+                int visibleIndex = -1;
                 for (int i = mDStart; i < mCollapsed.Length; i++)
                 {
                     if (mCollapsed[i].Level == 0)
                     {
-                        masx += 1;
+                        visibleIndex += 1;
                     }
-                    mCollapsed[i].Index = masx;
+                    mCollapsed[i].Index = visibleIndex;
                 }
-                mVisibleCount = masx + 1;
+                mVisibleCount = visibleIndex + 1;
             }
             catch (Exception)
             {
@@ -2696,16 +2696,16 @@ namespace AlveTra.Gantt_Chart
                 {
                     mCollapsed[index + mDStart + i].Level++;
                 }
-                int masx = -1;
+                int visibleIndex = -1;
                 for (int i = mDStart; i < mCollapsed.Length; i++)
                 {
                     if (mCollapsed[i].Level == 0)
                     {
-                        masx += 1;
+                        visibleIndex += 1;
                     }
-                    mCollapsed[i].Index = masx;
+                    mCollapsed[i].Index = visibleIndex;
                 }
-                mVisibleCount = masx + 1;
+                mVisibleCount = visibleIndex + 1;
             }
             catch (Exception)
             {

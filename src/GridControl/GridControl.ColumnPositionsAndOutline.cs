@@ -64,10 +64,10 @@ namespace AlveTra.GridControl
         }
         public int GetColumnStart(int index)
         {
-            int num = 0;
+            int left = 0;
             if (index > 0)
             {
-                num = TColumns[0].Width;
+                left = TColumns[0].Width;
                 if (index > 1)
                 {
                     int absoluteMax = Math.Min(TColumns.Count, index);
@@ -78,24 +78,24 @@ namespace AlveTra.GridControl
                     for (int i = hScrollBar.Value + 1; i < absoluteMax; i++)
                     {
                         var width = TColumns[i].Width;
-                        num += width;
+                        left += width;
                     }
                 }
             }
-            return num;
+            return left;
         }
 
         private int GetColumnStartAt(int x)
         {
-            int num = -1;
+            int left = -1;
             if (TColumns.Count >= 2)
             {
                 int width = TColumns[0].Width;
                 if (x < width)
                 {
-                    num = 0;
+                    left = 0;
                 }
-                if (num == -1)
+                if (left == -1)
                 {
                     // The scan follows the same layout as GetColumnStart: column 0, then the
                     // columns from hScrollBar.Value + 1 on. The result is the left x of the hit
@@ -106,30 +106,30 @@ namespace AlveTra.GridControl
                         int width2 = TColumns[i].Width;
                         if (x < width + width2)
                         {
-                            num = width;
+                            left = width;
                         }
                         width += width2;
-                        if (num != -1)
+                        if (left != -1)
                         {
                             break;
                         }
                     }
                 }
             }
-            return num;
+            return left;
         }
 
         private int GetColumnAt(int x)
         {
-            int num = -1;
+            int column = -1;
             if (TColumns.Count >= 2)
             {
                 int width = TColumns[0].Width;
                 if (x < width)
                 {
-                    num = 0;
+                    column = 0;
                 }
-                if (num == -1)
+                if (column == -1)
                 {
                     for (int i = hScrollBar.Value + 1; i < TColumns.Count; i++)
                     {
@@ -139,7 +139,7 @@ namespace AlveTra.GridControl
                         // on the last hidden column and it can be shown again.
                         if (x < width + width2 - 2)
                         {
-                            num = i;
+                            column = i;
                         }
                         else if (x < width + width2)
                         {
@@ -147,10 +147,10 @@ namespace AlveTra.GridControl
                             {
                                 i++;
                             }
-                            num = i;
+                            column = i;
                         }
                         width += width2;
-                        if (num != -1)
+                        if (column != -1)
                         {
                             break;
                         }
@@ -158,17 +158,17 @@ namespace AlveTra.GridControl
                         // column.
                         if (i == TColumns.Count - 1 && x < width + 2)
                         {
-                            num = i;
+                            column = i;
                         }
                     }
                 }
             }
-            return num;
+            return column;
         }
 
         private int GetColumnAtForResize(int x)
         {
-            int num = -1;
+            int column = -1;
             if (TColumns.Count >= 2)
             {
                 int width = TColumns[0].Width;
@@ -176,26 +176,26 @@ namespace AlveTra.GridControl
                 // that starts just right of a border still picks the column to its left.
                 if (x < width + 3)
                 {
-                    num = 0;
+                    column = 0;
                 }
-                if (num == -1)
+                if (column == -1)
                 {
                     for (int i = hScrollBar.Value + 1; i < TColumns.Count; i++)
                     {
                         int width2 = TColumns[i].Width;
                         if (x < width + width2 + 3)
                         {
-                            num = i;
+                            column = i;
                         }
                         width += width2;
-                        if (num != -1)
+                        if (column != -1)
                         {
                             break;
                         }
                     }
                 }
             }
-            return num;
+            return column;
         }
 
         private ColumnAction GetColumnAction(int x)
@@ -289,7 +289,7 @@ namespace AlveTra.GridControl
                 // When a sender is given, the collapsed state is written through SetField so the
                 // change goes through the field-edit path. Without a sender the property is set
                 // directly.
-                task.SetField(28673, value.ToString(), false, false, null);
+                task.SetField((int)MppTask.FieldType.Collapsed, value.ToString(), false, false, null);
             }
             else
             {
@@ -398,45 +398,45 @@ namespace AlveTra.GridControl
 
         public void CollapseAndExpandBecauseOfTags()
         {
-            int num = -1;
-            // Num tracks the row index passed to the Before events. Tasks are synced only if they
-            // are summaries or loaded subprojects. A row that still has to load its subproject
+            int rowIndex = -1;
+            // rowIndex is the index passed to the Before events. Tasks are synced only if they are
+            // summaries or loaded subprojects. A row that still has to load its subproject
             // raises BeforeExpand even if it already looks expanded.
             foreach (TRow row in (TRows))
             {
-                num++;
+                rowIndex++;
                 if (row.Tag != null)
                 {
                     if (row.Tag is Task)
                     {
                         if ((row.Tag as Task).Summary.Bool || ((row.Tag as Task).IsSubproject && (row.Tag as Task).IsSubprojectLoaded))
                         {
-                            Task obj1 = (Task) row.Tag;
-                            if (obj1.Collapsed && row.Expanded)
+                            Task task = (Task)row.Tag;
+                            if (task.Collapsed && row.Expanded)
                             {
-                                RaiseBeforeCollapse(num, null);
+                                RaiseBeforeCollapse(rowIndex, null);
                             }
-                            else if (!obj1.Collapsed)
+                            else if (!task.Collapsed)
                             {
                                 if (!row.Expanded || row.MustLoadSubProject)
                                 {
-                                    RaiseBeforeExpand(num, null);
+                                    RaiseBeforeExpand(rowIndex, null);
                                 }
                             }
                         }
                     }
                     if (row.Tag is Resource)
                     {
-                        Resource obj = (Resource)row.Tag;
-                        if (obj.Collapsed && row.Expanded)
+                        Resource resource = (Resource)row.Tag;
+                        if (resource.Collapsed && row.Expanded)
                         {
-                            RaiseBeforeCollapse(num, null);
+                            RaiseBeforeCollapse(rowIndex, null);
                         }
                         else
                         {
-                            if (!(obj.Collapsed || row.Expanded))
+                            if (!(resource.Collapsed || row.Expanded))
                             {
-                                RaiseBeforeExpand(num, null);
+                                RaiseBeforeExpand(rowIndex, null);
                             }
                         }
                     }
@@ -484,7 +484,7 @@ namespace AlveTra.GridControl
                 ControlPaint.DrawReversibleLine(PointToScreen(new Point(pos, TColumns.Height)), PointToScreen(new Point(pos, Height)), SystemColors.Window);
                 OutlineSelected(outlineLevelDelta);
             }
-            else if ((object)outlineCell == (object)outlineFocus && IsEditable())
+            else if (outlineCell == outlineFocus && IsEditable())
             {
                 ShowEditControl(FocusedCell, 0);
                 if (EditControl != null)
@@ -497,16 +497,16 @@ namespace AlveTra.GridControl
 
         public void RightButtons_Activate(bool Active)
         {
-            int num = 0;
-            int num2 = 0;
+            int width = 0;
+            int left = 0;
             // Each column's right button is given that column's left offset, which is the running
             // total of the widths before it, starting at 0. Unlike the hit tests, this sum ignores
             // the horizontal scroll position.
             for (int i = 0; i < TColumns.Count; i++)
             {
-                num = TColumns[i].Width;
-                TColumns[i].RightButton_Activate(Active, num2, 0, true);
-                num2 += num;
+                width = TColumns[i].Width;
+                TColumns[i].RightButton_Activate(Active, left, 0, true);
+                left += width;
             }
         }
     }

@@ -123,17 +123,17 @@ namespace AlveTra.GridControl
                                 {
                                     bool restoreFocusedCell = false;
                                     bool plusMinusPressed = false;
-                                    TRow TRows_row = TRows[row];
-                                    TCell TCellsColumn = (TCell)TRows_row.Cells[column];
+                                    TRow clickedRow = TRows[row];
+                                    TCell clickedCell = (TCell)clickedRow.Cells[column];
 
-                                    if (TRows_row.HasPlusMinus && TCellsColumn.ShowPlusMinus)
+                                    if (clickedRow.HasPlusMinus && clickedCell.ShowPlusMinus)
                                     {
                                         // The plus/minus box is 14 pixels wide, and its right edge
                                         // sits at the cell start plus the row indent. When names
-                                        // are not indented, that offset is 14. With the cell
-                                        // starting at X 100 and an indent of 28, the box spans X
-                                        // 114 to 128 and Y start+2 to start+14.
-                                        int left = (mFile.ProjectHeader.IndentName) ? TRows[row].Indent : 14;
+                                        // are not indented, that offset is one IndentStep. With the
+                                        // cell starting at X 100 and an indent of 28, the box spans
+                                        // X 114 to 128 and Y start+2 to start+14.
+                                        int left = (mFile.ProjectHeader.IndentName) ? TRows[row].Indent : TRow.IndentStep;
                                         Point Location = GetCellStart(e.X, e.Y);
 
                                         int SelectedRectLocationXMaxAvailablePosition = Location.X + left;
@@ -157,10 +157,10 @@ namespace AlveTra.GridControl
                                                 // A subproject row is filled in on its first expand.
                                                 // The load may rebuild the rows, so the focused-cell
                                                 // handling below is skipped for this click.
-                                                if (TRows_row.MustLoadSubProject) 
+                                                if (clickedRow.MustLoadSubProject) 
                                                 {
                                                     Cursor = Cursors.WaitCursor;
-                                                    Task task = (Task)TRows_row.Tag;
+                                                    Task task = (Task)clickedRow.Tag;
                                                     ScreenControlParent.LoadSubproject(task);
                                                     restoreFocusedCell = true;
                                                     Cursor = Cursors.Default;
@@ -170,12 +170,12 @@ namespace AlveTra.GridControl
                                                     // The Before events can change the rows, so the row
                                                     // is looked up again by index before its cell is
                                                     // selected.
-                                                    if (TRows_row.Expanded)
-                                                        RaiseBeforeCollapse(row, TRows_row);
+                                                    if (clickedRow.Expanded)
+                                                        RaiseBeforeCollapse(row, clickedRow);
                                                     else
                                                     {
-                                                        RaiseBeforeExpand(row, TRows_row);
-                                                        var task = TRows_row.Tag;
+                                                        RaiseBeforeExpand(row, clickedRow);
+                                                        var task = clickedRow.Tag;
                                                         // When the parent refills its controls after an
                                                         // ungrouped task is expanded, the rows are rebuilt.
                                                         // The hyperlink and selection steps below would then
@@ -186,8 +186,7 @@ namespace AlveTra.GridControl
                                                                 restoreFocusedCell = true;
                                                             }
                                                     }
-                                                    TCell TCellsColumn_cell_2 = (TCell)TRows[row].Cells[column];
-                                                    SelectCell(TCellsColumn_cell_2);
+                                                    SelectCell((TCell)TRows[row].Cells[column]);
                                                 }
                                             }
                                         }
@@ -197,10 +196,10 @@ namespace AlveTra.GridControl
                                     // and handled as a normal cell click.
                                     if (!restoreFocusedCell)
                                     {
-                                        TRows_row = TRows[row];
+                                        clickedRow = TRows[row];
 
-                                        if (((TCell)TRows_row.Cells[column]).HasHyperlink ||
-                                            ((TCell)TRows_row.Cells[column]).isHyperlink)
+                                        if (((TCell)clickedRow.Cells[column]).HasHyperlink ||
+                                            ((TCell)clickedRow.Cells[column]).isHyperlink)
                                         {
                                             Point cellLocation = GetCellStart(e.X, e.Y);
                                             // OverHyperlink works in cell-relative coordinates, so
@@ -209,28 +208,28 @@ namespace AlveTra.GridControl
                                             cellLocation.X = e.X - cellLocation.X;//change to control
                                             cellLocation.Y = e.Y - cellLocation.Y;
 
-                                            TCellsColumn = (TCell)TRows_row.Cells[column];
-                                            bool isOverHyperlink = TCellsColumn.OverHyperlink(cellLocation);
+                                            clickedCell = (TCell)clickedRow.Cells[column];
+                                            bool isOverHyperlink = clickedCell.OverHyperlink(cellLocation);
                                             string hyperlink = "";
                                             // An indicator cell follows the link on any click
                                             // inside it. Other cells follow the link only when the
                                             // pointer is over the link text.
                                             if (isOverHyperlink ||
-                                                TCellsColumn.isIndicator)
+                                                clickedCell.isIndicator)
                                             {
-                                                if (TRows_row.Tag is Task)
+                                                if (clickedRow.Tag is Task)
                                                 {
-                                                    Task task = TRows_row.Tag as Task;
-                                                    if (((TCell)TRows_row.Cells[column]).HasHyperlink)
+                                                    Task task = clickedRow.Tag as Task;
+                                                    if (((TCell)clickedRow.Cells[column]).HasHyperlink)
                                                     {
                                                         hyperlink = task.HyperlinkHref;
                                                     }
-                                                    if (((TCell)TRows_row.Cells[column]).isHyperlink)
+                                                    if (((TCell)clickedRow.Cells[column]).isHyperlink)
                                                     {
                                                         // When a cell has both flags, the cell text wins
                                                         // over the item's HyperlinkHref, because it is
                                                         // assigned second.
-                                                        hyperlink = ((TCell)TRows_row.Cells[column]).Text;
+                                                        hyperlink = ((TCell)clickedRow.Cells[column]).Text;
                                                     }
                                                     // Whether to warn depends on the address that is
                                                     // followed, and the warning text shows that
@@ -253,16 +252,16 @@ namespace AlveTra.GridControl
 
                                                 // Resource rows follow the same rules as task rows,
                                                 // reading the href from the Resource.
-                                                if (TRows_row.Tag is Resource)
+                                                if (clickedRow.Tag is Resource)
                                                 {
-                                                    Resource resource = TRows_row.Tag as Resource;
-                                                    if (((TCell)TRows_row.Cells[column]).HasHyperlink)
+                                                    Resource resource = clickedRow.Tag as Resource;
+                                                    if (((TCell)clickedRow.Cells[column]).HasHyperlink)
                                                     {
                                                         hyperlink = resource.HyperlinkHref;
                                                     }
-                                                    if (((TCell)TRows_row.Cells[column]).isHyperlink)
+                                                    if (((TCell)clickedRow.Cells[column]).isHyperlink)
                                                     {
-                                                        hyperlink = ((TCell)TRows_row.Cells[column]).Text;
+                                                        hyperlink = ((TCell)clickedRow.Cells[column]).Text;
                                                     }
                                                     if (MPPFile.IsDangerousLink(hyperlink))
                                                     {
@@ -281,7 +280,7 @@ namespace AlveTra.GridControl
                                         }
 
                                         bool isEditClick = false;
-                                        TCell cell = (TCell)TRows_row.Cells[column];
+                                        TCell cell = (TCell)clickedRow.Cells[column];
                                         // A click on the cell that already has focus is a second
                                         // click. It opens the editor further down, unless
                                         // something below cancels that.
@@ -468,10 +467,10 @@ namespace AlveTra.GridControl
                                     // The highlight is cleared before the right-click selection,
                                     // so the menu does not show a stale row highlight.
                                     Highlight = -1;
-                                    TCell TCellsColumn = (TCell)TRows[row].Cells[column];
-                                    if (!TCellsColumn.Selected)
+                                    TCell clickedCell = (TCell)TRows[row].Cells[column];
+                                    if (!clickedCell.Selected)
                                     {
-                                        SelectCell(SelectedFirstCell = TCellsColumn);
+                                        SelectCell(SelectedFirstCell = clickedCell);
                                     }
                                 }
                             }
@@ -970,33 +969,33 @@ namespace AlveTra.GridControl
                             }
                         case Keys.Home:
                             {
-                                TCell tmp = FocusedCell;
+                                TCell lastCell = FocusedCell;
                                 // Home walks left from the anchor cell of the current press,
                                 // SelectedFirstCell, or else from the focused cell, and stops
                                 // before the first fixed column.
                                 FocusableCell = SelectedFirstCell ?? FocusedCell;
                                 while (FocusableCell != null && !FocusableCell.PColumn.Fixed)
                                 {
-                                    tmp = FocusableCell;
+                                    lastCell = FocusableCell;
                                     FocusableCell = PreviousCell(FocusableCell, false);
                                 }
-                                FocusableCell = tmp;
+                                FocusableCell = lastCell;
                                 Handled = true;
                                 break;
                             }
                         case Keys.End:
                             {
-                                TCell tmp = FocusedCell;
+                                TCell lastCell = FocusedCell;
                                 FocusableCell = FocusedCell;
 
                                 // End walks right until NextCell returns null or a fixed column is
                                 // reached, and keeps the last cell passed.
                                 while (FocusableCell != null && !FocusableCell.PColumn.Fixed)
                                 {
-                                    tmp = FocusableCell;
+                                    lastCell = FocusableCell;
                                     FocusableCell = NextCell(FocusableCell, false);
                                 }
-                                FocusableCell = tmp;
+                                FocusableCell = lastCell;
                                 Handled = true;
                                 break;
                             }

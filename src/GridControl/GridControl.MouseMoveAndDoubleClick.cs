@@ -311,10 +311,10 @@ namespace AlveTra.GridControl
                         int rowAt = this.GetRowAt(e.Y);
                         if (((this.MouseButtons == AlveTra.PseudoInteractions.MouseButtons.Left) && (this.SelectedCells.Count > 0)) && (this.SelectedFirstCell != null))
                         {
-                            int num6 = this.TRows.IndexOf(this.SelectedFirstCell.PRow);
+                            int firstCellRow = this.TRows.IndexOf(this.SelectedFirstCell.PRow);
                             if ((rowAt >= 0) && (rowAt < this.TRows.Count))
                             {
-                                if ((num6 >= 0) && (num6 < this.TRows.Count))
+                                if ((firstCellRow >= 0) && (firstCellRow < this.TRows.Count))
                                 {
                                     if (((columnAt >= 0) && (columnAt < this.TColumns.Count)) && (this.SelectedFirstCell != null))
                                     {
@@ -323,23 +323,23 @@ namespace AlveTra.GridControl
                                             if (this.KeyShift && (this.SelectedCells.Count > 0))
                                             {
                                                 this.SelectedFirstCell = this.SelectedCells[0] as TCell;
-                                                this.SelectAreaOfCells(num6, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), rowAt, columnAt, true, true);
+                                                this.SelectAreaOfCells(firstCellRow, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), rowAt, columnAt, true, true);
                                             }
                                             else
                                             {
-                                                this.SelectAreaOfCells(num6, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), rowAt, columnAt, true, false);
+                                                this.SelectAreaOfCells(firstCellRow, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), rowAt, columnAt, true, false);
                                             }
                                         }
                                         else
                                         {
-                                            this.SelectAreaOfCells(num6, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), rowAt, columnAt, true, true);
+                                            this.SelectAreaOfCells(firstCellRow, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), rowAt, columnAt, true, true);
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    num6 = this.TRowsEmpty.IndexOf(this.SelectedFirstCell.PRow);
-                                    if (((num6 >= 0) && (num6 < this.TRowsEmpty.Count)) && (((columnAt >= 0) && (columnAt < this.TColumns.Count)) && (this.SelectedFirstCell != null)))
+                                    firstCellRow = this.TRowsEmpty.IndexOf(this.SelectedFirstCell.PRow);
+                                    if (((firstCellRow >= 0) && (firstCellRow < this.TRowsEmpty.Count)) && (((columnAt >= 0) && (columnAt < this.TColumns.Count)) && (this.SelectedFirstCell != null)))
                                     {
                                         if (this.KeyControl || this.KeyShift)
                                         {
@@ -347,18 +347,18 @@ namespace AlveTra.GridControl
                                             {
                                                 this.SelectedFirstCell = this.SelectedCells[0] as TCell;
                                                 this.SelectAreaOfCells(this.TRows.Count - 1, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), rowAt, columnAt, true, true);
-                                                this.SelectAreaOfEmptyCells(0, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), num6, columnAt, true, true);
+                                                this.SelectAreaOfEmptyCells(0, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), firstCellRow, columnAt, true, true);
                                             }
                                             else
                                             {
                                                 this.SelectAreaOfCells(this.TRows.Count - 1, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), rowAt, columnAt, true, false);
-                                                this.SelectAreaOfEmptyCells(0, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), num6, columnAt, true, true);
+                                                this.SelectAreaOfEmptyCells(0, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), firstCellRow, columnAt, true, true);
                                             }
                                         }
                                         else
                                         {
                                             this.SelectAreaOfCells(this.TRows.Count - 1, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), rowAt, columnAt, true, true);
-                                            this.SelectAreaOfEmptyCells(0, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), num6, columnAt, true, false);
+                                            this.SelectAreaOfEmptyCells(0, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), firstCellRow, columnAt, true, false);
                                         }
                                     }
                                 }
@@ -368,49 +368,49 @@ namespace AlveTra.GridControl
                                 rowAt = this.GetEmptyRowAt(e.Y);
                                 if ((rowAt >= 0) && (rowAt < this.TRowsEmpty.Count))
                                 {
-                                    if (((num6 >= 0) && (num6 < this.TRows.Count)) && (((columnAt >= 0) && (columnAt < this.TColumns.Count)) && (this.SelectedFirstCell != null)))
+                                    if (((firstCellRow >= 0) && (firstCellRow < this.TRows.Count)) && (((columnAt >= 0) && (columnAt < this.TColumns.Count)) && (this.SelectedFirstCell != null)))
                                     {
                                         if (this.KeyControl || this.KeyShift)
                                         {
                                             if (this.KeyShift && (this.SelectedCells.Count > 0))
                                             {
                                                 this.SelectedFirstCell = this.SelectedCells[0] as TCell;
-                                                this.SelectAreaOfCells(num6, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), this.TRows.Count - 1, columnAt, true, true);
+                                                this.SelectAreaOfCells(firstCellRow, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), this.TRows.Count - 1, columnAt, true, true);
                                                 this.SelectAreaOfEmptyCells(0, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), rowAt, columnAt, true, true);
                                             }
                                             else
                                             {
-                                                this.SelectAreaOfCells(num6, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), this.TRows.Count - 1, columnAt, true, false);
+                                                this.SelectAreaOfCells(firstCellRow, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), this.TRows.Count - 1, columnAt, true, false);
                                                 this.SelectAreaOfEmptyCells(0, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), rowAt, columnAt, true, false);
                                             }
                                         }
                                         else
                                         {
-                                            this.SelectAreaOfCells(num6, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), this.TRows.Count - 1, columnAt, true, true);
+                                            this.SelectAreaOfCells(firstCellRow, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), this.TRows.Count - 1, columnAt, true, true);
                                             this.SelectAreaOfEmptyCells(0, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), rowAt, columnAt, true, false);
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    num6 = this.TRowsEmpty.IndexOf(this.SelectedFirstCell.PRow);
-                                    if (((num6 >= 0) && (num6 < this.TRowsEmpty.Count)) && (((columnAt >= 0) && (columnAt < this.TColumns.Count)) && (this.SelectedFirstCell != null)))
+                                    firstCellRow = this.TRowsEmpty.IndexOf(this.SelectedFirstCell.PRow);
+                                    if (((firstCellRow >= 0) && (firstCellRow < this.TRowsEmpty.Count)) && (((columnAt >= 0) && (columnAt < this.TColumns.Count)) && (this.SelectedFirstCell != null)))
                                     {
                                         if (this.KeyControl || this.KeyShift)
                                         {
                                             if (this.KeyShift && (this.SelectedCells.Count > 0))
                                             {
                                                 this.SelectedFirstCell = this.SelectedCells[0] as TCell;
-                                                this.SelectAreaOfEmptyCells(rowAt, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), num6, columnAt, true, true);
+                                                this.SelectAreaOfEmptyCells(rowAt, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), firstCellRow, columnAt, true, true);
                                             }
                                             else
                                             {
-                                                this.SelectAreaOfEmptyCells(rowAt, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), num6, columnAt, true, true);
+                                                this.SelectAreaOfEmptyCells(rowAt, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), firstCellRow, columnAt, true, true);
                                             }
                                         }
                                         else
                                         {
-                                            this.SelectAreaOfEmptyCells(rowAt, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), num6, columnAt, true, true);
+                                            this.SelectAreaOfEmptyCells(rowAt, this.TColumns.IndexOf(this.SelectedFirstCell.PColumn), firstCellRow, columnAt, true, true);
                                         }
                                     }
                                 }
@@ -450,11 +450,11 @@ namespace AlveTra.GridControl
                 }
                 if (this.IsEditable())
                 {
-                    int num7 = this.GetColumnAt(e.X);
-                    int num8 = this.GetRowAt(e.Y);
-                    if (((num7 >= 0) && (num8 >= 0)) && (this.TColumns[num7].FieldType == 14))
+                    int columnAt = this.GetColumnAt(e.X);
+                    int rowAt = this.GetRowAt(e.Y);
+                    if (((columnAt >= 0) && (rowAt >= 0)) && (this.TColumns[columnAt].FieldType == (int)Mpp.MppTask.FieldType.Name))
                     {
-                        TCell tcell = (TCell)this.TRows[num8].Cells[num7];
+                        TCell tcell = (TCell)this.TRows[rowAt].Cells[columnAt];
                         if (!tcell.DisableOutline)
                         {
                             Point cellLocation = this.GetCellLocation(tcell);
@@ -502,7 +502,7 @@ namespace AlveTra.GridControl
                     }
                 }
             }
-            if(AlveTra.PseudoInteractions.MouseButtons.Left == MouseButtons || AlveTra.PseudoInteractions.MouseButtons.Middle == MouseButtons || 0 == (int)MouseButtons) {
+            if(AlveTra.PseudoInteractions.MouseButtons.Left == MouseButtons || AlveTra.PseudoInteractions.MouseButtons.Middle == MouseButtons || 0 == MouseButtons) {
                 // Double click on a column border fits the column to its text
                 Point point = PointToClient(MousePosition);
                 if(point.Y < TColumns.Height) {

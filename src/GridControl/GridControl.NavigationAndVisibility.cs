@@ -24,7 +24,7 @@ namespace AlveTra.GridControl
 				txt.Append(TColumns[0].ToString());
 				for (int iCol = 1; iCol < TColumns.Count; iCol++)
 				{
-					txt.Append(((string)(System.Globalization.CultureInfo.CurrentCulture.TextInfo.ListSeparator)));
+					txt.Append(System.Globalization.CultureInfo.CurrentCulture.TextInfo.ListSeparator);
 					txt.Append(TColumns[iCol].ToString());
 				}
 				txt.Append(Environment.NewLine);
@@ -419,21 +419,21 @@ namespace AlveTra.GridControl
             HideColumn();
         }
 
-        void SetHighlight(int _NewHighlite)
+        void SetHighlight(int newHighlight)
         {
             if (ScreenControlParent != null)
             {
-                ScreenControlParent.HightlightRow = _NewHighlite;
+                ScreenControlParent.HightlightRow = newHighlight;
             }
         }
         public void HighlightEventHandler(object sender, AlveTra.Screens.HighlightEventArgs e) 
         {
             // Highlight is only assigned when the row changes, but the control is updated either
             // way.
-            int _NewHighlite = GetRowAt(e.HighlightedRow);
-            if (_NewHighlite != Highlight)
+            int newHighlight = GetRowAt(e.HighlightedRow);
+            if (newHighlight != Highlight)
             {
-                Highlight = _NewHighlite;
+                Highlight = newHighlight;
             }
             Update();
         }
@@ -608,7 +608,7 @@ namespace AlveTra.GridControl
 
         internal int GetVisibleRowsCount()
         {
-            int count=0;;
+            int count=0;
             foreach (TRow row in TRows)
             {
                 // Only rows that are visible and not external are counted.
