@@ -654,7 +654,7 @@ public partial class GridControl : Screens.UserControl {
  
             // Field 14 is given a placeholder name only when blank is false.
             if (!blank) {
-                newTask.SetField(14, "<New Task>", true);
+                newTask.SetField((int)MppTask.FieldType.Name, "<New Task>", true);
             }
             
             Global.app.changesWereMade = true;
@@ -761,11 +761,7 @@ public partial class GridControl : Screens.UserControl {
                 return newTask;
         }
 
-        TCell nFocusedCell = FocusedCell;
-
         int taskI = 0;
-        int curColumnI = TColumns.IndexOf(FocusedCell.PColumn);
-        int curRowI = TRows.IndexOf(FocusedCell.PRow);
 
         taskI = GetIndex(FocusedCell.PRow);
 
@@ -779,7 +775,7 @@ public partial class GridControl : Screens.UserControl {
         if (newTask == null)
             return newTask;
 
-        newTask.SetField(14, "<New Task>", true);
+        newTask.SetField((int)MppTask.FieldType.Name, "<New Task>", true);
         SetAllItems();
 
         Global.app.changesWereMade = true;
@@ -917,7 +913,7 @@ public partial class GridControl : Screens.UserControl {
         Resource newRes = mView.InsertResource(resi);
         SetAllItems();
 
-        newRes.SetField(1, "<New Resource>");
+        newRes.SetField((int)MppResource.FieldType.Name, "<New Resource>");
 
         Global.app.changesWereMade = true;
         SelectedCells.Clear();
@@ -959,7 +955,7 @@ public partial class GridControl : Screens.UserControl {
         
         // Field types are listed in table-column order, so receivers can map selection columns to
         // fields.
-        var ums = mView.Table.Columns.Select(c => (c as Column).FieldType).ToArray();
+        var columnFieldTypes = mView.Table.Columns.Select(c => (c as Column).FieldType).ToArray();
 
         var collapsedTasks = new HashSet<int>();
         List<int> uniqueIdsOfVisibleTasks = new List<int>();
@@ -972,7 +968,7 @@ public partial class GridControl : Screens.UserControl {
                 collapsedTasks.Add(task.UniqueID);
             }
         }
-        return new CollaborationViewModel { Selection = bitMatrix.GetSharedBitMatrix(), TaskUniqueIdList = uniqueIdsOfVisibleTasks, CollapsedTasksUniqueIds = collapsedTasks, ColumnsFieldType = ums };
+        return new CollaborationViewModel { Selection = bitMatrix.GetSharedBitMatrix(), TaskUniqueIdList = uniqueIdsOfVisibleTasks, CollapsedTasksUniqueIds = collapsedTasks, ColumnsFieldType = columnFieldTypes };
     }
 
     public Dictionary<string, Dictionary<int, object>> GetCollaborativeSharedObjectDictionaryForPaste(BitMatrix bitMatrix, ClipboardData clipboard)
@@ -1027,7 +1023,7 @@ public partial class GridControl : Screens.UserControl {
                     {
                         // Field type 47 holds predecessors. If correcting its text fails, the raw
                         // text is used.
-                        if (((Column)allCD[i + c]).FieldType == 47)
+                        if (((Column)allCD[i + c]).FieldType == FieldTypePredecessors)
                         {
                             valAsString = FieldValuesCorrector.GetCorrectPredecessorValue(valAsString);
                         }

@@ -497,7 +497,7 @@ namespace AlveTra.GridControl
                 ControlPaint.DrawReversibleLine(PointToScreen(new Point(pos, 0)), PointToScreen(new Point(pos, Height)), SystemColors.Window);
                 TColumns[column].Width = (pos - start);
                 if (TColumns[column].ColumnType == ClassType.Task &&
-                    TColumns[column].GetColumnBase().FieldType == 14)
+                    TColumns[column].GetColumnBase().FieldType == (int)MppTask.FieldType.Name)
                 {
                     ResetNumberOfRowsForWrappedRows();
                 }
@@ -681,7 +681,7 @@ namespace AlveTra.GridControl
                 mFile.undoManager.RegisterAction(Velvario.MPPPCL.Mpp.UndoRedo.ActionType.MoveColumn, null, ClassType.Unknown, 65535, null);
 
                 /* move column */
-                TColumn col = (TColumn)TColumns[this.column];
+                TColumn col = TColumns[this.column];
                 TColumns.Remove(col);
                 // Insert index compensates for the earlier Remove: moving right (source left of
                 // target) the target has already shifted down by one, so the index stays Column;

@@ -308,8 +308,6 @@ namespace AlveTra.GridControl
 						{
 							if (t.Tooltip != string.Empty)
 							{
-								string text = t.Tooltip;
-
 								if (AddToolTip != null)
 								{
 									AddToolTip(t, t.Tooltip);
@@ -510,12 +508,12 @@ namespace AlveTra.GridControl
 					case ScreenTypes.GanttChart:
 					case ScreenTypes.TaskSheet:
 					case ScreenTypes.TaskUsage:
-						l = ScreenControlParent.AllTasks.Clone() as ArrayList;
+						l = ScreenControlParent.AllTasks.Clone();
 						break;
 
 					case ScreenTypes.ResourceSheet:
 					case ScreenTypes.ResourceUsage:
-						l = _View.AllResources.Clone() as ArrayList;
+						l = _View.AllResources.Clone();
 						// A negative UniqueID on the first resource turns on UseLevel. An empty
 						// list leaves it false.
 						UseLevel = l.Count > 0 && ((Resource)l[0]).UniqueID < 0;
@@ -525,7 +523,7 @@ namespace AlveTra.GridControl
 
 						l = new ArrayList();
 						// The form screen lists only work resources and keeps their order.
-						foreach (Resource r in (ArrayList)_View.AllResources.Clone())
+						foreach (Resource r in _View.AllResources.Clone())
 						{
 							if (r.IsWork())
 								l.Add(r);
@@ -601,19 +599,6 @@ namespace AlveTra.GridControl
 
 				DatePattern = mTable.DateFormat;
 
-				bool _resflag = mTable.ResourceFlag;
-
-				ArrayList Tablesl = new ArrayList();
-				foreach (Table t in mFile.Tables)
-				{
-					if ((t.ResourceFlag == _resflag) && (t.ShowInMenu))
-						Tablesl.Add(t.Name);
-				}
-
-				Tablesl.Sort();
-
-				DatePattern = mTable.DateFormat;
-
 				// Disposes the right-hand buttons of the old column set before it is replaced, on
 				// every Init after the first.
 				if (TColumns != null) TColumns.DisposeRightButtons();
@@ -651,7 +636,6 @@ namespace AlveTra.GridControl
 					useIdentation = false;
 			}
 
-			Invalidate(true);
 			Invalidate(true);
 		}
 

@@ -259,8 +259,8 @@ namespace AlveTra.GridControl
           // skips it.
           if (FieldType != 65535)
           {
-            HasImage = (FieldType == 205 && (ColumnType == ClassType.Task)) || (FieldType == 86 && (ColumnType == ClassType.Resource));
-            bool IsInt = (FieldType == 23 && (ColumnType == ClassType.Task)) || (FieldType == 0 && (ColumnType == ClassType.Resource));
+            HasImage = (FieldType == (int)MppTask.FieldType.Indicators && (ColumnType == ClassType.Task)) || (FieldType == (int)MppResource.FieldType.Indicators && (ColumnType == ClassType.Resource));
+            bool IsInt = (FieldType == (int)MppTask.FieldType.ID && (ColumnType == ClassType.Task)) || (FieldType == (int)MppResource.FieldType.ID && (ColumnType == ClassType.Resource));
               if (mColumn.Title != null && mColumn.Title != String.Empty)
               {
                   Title = mColumn.Title;
@@ -449,7 +449,7 @@ namespace AlveTra.GridControl
 
                 bool AutoFilterOn = ParentGrid.mFile != null ? ParentGrid.mFile.AutoFilterActive && Global.app.upperView.View != null : false;
                 // Field type 144 on a network-diagram screen never shows the autofilter button.
-                if (ParentGrid.mFile != null && ParentGrid.mFile.ActiveViewData != null && ParentGrid.mFile.ActiveViewData.ScreenType == ScreenTypes.Network_Diagram && (this as TColumn).FieldType == 144)
+                if (ParentGrid.mFile != null && ParentGrid.mFile.ActiveViewData != null && ParentGrid.mFile.ActiveViewData.ScreenType == ScreenTypes.Network_Diagram && FieldType == 144)
                 {
                     AutoFilterOn = false;
                 }

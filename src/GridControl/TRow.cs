@@ -375,7 +375,7 @@ namespace AlveTra.GridControl
                     Velvario.MPPPCL.Mpp.Task t;
                     t = (Velvario.MPPPCL.Mpp.Task)Tag;
 
-                    if (t.IsNull == false || mFieldType == 23)
+                    if (t.IsNull == false || mFieldType == (int)MppTask.FieldType.ID)
                     {
                         // On the assignment split screen a task row shows values from the
                         // assignment held in Tag2, not from the task.
@@ -391,10 +391,10 @@ namespace AlveTra.GridControl
                         else
                         {
                             text = t.GetTaskFieldText(mFieldType, ParentGrid.DatePattern, Global.lang);
-                            if (mFieldType == 94)
+                            if (mFieldType == (int)MppTask.FieldType.Notes)
                             {
-                                // Line breaks are stripped from fields 94 for tasks and 28 for
-                                // resources so the value fits on one grid line.
+                                // Line breaks are stripped from task and resource notes so the
+                                // value fits on one grid line.
                                 text = text.Replace("\n", "");
                             }
                         }
@@ -412,10 +412,10 @@ namespace AlveTra.GridControl
                         }
 
                     }
-                    else if (r.IsNull == false || mFieldType == 0)
+                    else if (r.IsNull == false || mFieldType == (int)MppResource.FieldType.ID)
                     {
                         text = r.GetResourceFieldText(mFieldType, ParentGrid.DatePattern, Global.lang);
-                        if (mFieldType == 28)
+                        if (mFieldType == (int)MppResource.FieldType.Notes)
                         {
                             text = text.Replace("\n", "");
                         }
@@ -608,7 +608,7 @@ namespace AlveTra.GridControl
                                 if (PassesByDefault || ParentGrid.mView.AutoFilter.Passes(mRA.Task)) { mUnAssignments.Add(mRA); }
                             }
                         }
-                        mUnAssignments = ((Velvario.MPPPCL.Mpp.SortFunctions)new Velvario.MPPPCL.Mpp.SortFunctions(Velvario.MPPPCL.Mpp.ClassType.Resource, ParentGrid.mFile)).SortUnassignedAssignments(ParentGrid.mView, mUnAssignments);
+                        mUnAssignments = new Velvario.MPPPCL.Mpp.SortFunctions(Velvario.MPPPCL.Mpp.ClassType.Resource, ParentGrid.mFile).SortUnassignedAssignments(ParentGrid.mView, mUnAssignments);
                         if (mUnAssignments.Count > 0)
                         {
                             row = new TRow(ParentGrid, mUnassigned, lstColumns, null, null);
