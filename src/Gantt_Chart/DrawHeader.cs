@@ -76,8 +76,6 @@ namespace AlveTra.Gantt_Chart
 
 		private void Draw(Graphics g,PointF mStartPoint,DateTime mStartDate,bool DrawNW,int xZoom, int yZoom, float mTierHeight, int mUnitSize, bool forPrinting = false)
 		{
-			bool mIsSplit = Global.app.IsWindowSplit;
-
             // A zero zoom is rejected outright, while any other value below 10 is raised to 10 so
             // the unit width cannot shrink toward zero.
             if (xZoom == 0)
@@ -522,7 +520,7 @@ namespace AlveTra.Gantt_Chart
 			// up by one: with the top tier hidden, row 0 on screen is the middle tier (1), and
 			// with both top and middle hidden it is the bottom tier (2). Hiding only the middle
 			// tier leaves row 0 on the top tier and makes row 1 the bottom tier.
-			if (mRes.Y == (float)0)
+			if (mRes.Y == 0)
 			{
 				foreach (PointF mItem in this.mTTipPoint)
 				{
@@ -536,7 +534,7 @@ namespace AlveTra.Gantt_Chart
 					}
 				}
 			}
-			if (mRes.Y == (float)1)
+			if (mRes.Y == 1)
 			{
 				foreach (PointF mItem in this.mMTipPoint)
 				{
@@ -547,7 +545,7 @@ namespace AlveTra.Gantt_Chart
 					}
 				}
 			}
-			if (mRes.Y == (float)2)
+			if (mRes.Y == 2)
 			{
 				foreach (PointF mItem in this.mBTipPoint)
 				{

@@ -145,7 +145,7 @@ namespace AlveTra.Gantt_Chart
             // Clone the list so that later Add or Remove calls on the caller's list cannot
             // desynchronise it from mCollapsed. Both have AllTasks.Count entries, and DrawLinks2
             // and NumberOfRowsForRowChanged check for that.
-            this.AllTasks = (ArrayList)AllTasks.Clone();
+            this.AllTasks = AllTasks.Clone();
 
             mVisibleCount = AllTasks.Count;
             // There is one entry per row. Level 0 means visible, and each enclosing collapse adds
@@ -539,7 +539,7 @@ namespace AlveTra.Gantt_Chart
                     mPrintBack = new DrawBackground(mView, mTimescale,
                         mPrintStart,
                         mFile.EarliestStart, mFile.ProjectHeader.FinishDate, mFile.DatePattern,
-                        (PseudoInteractions.Panel)null,
+                        null,
                         taskPrintHeight
                         );
                 }
@@ -593,10 +593,10 @@ namespace AlveTra.Gantt_Chart
                 }
                 // The caller's clip is restored after the header and task areas are clipped
                 // separately.
-                saveClip = (RectangleF)g.ClipBounds;
+                saveClip = g.ClipBounds;
 
                 printSize = new PseudoDrawing.SizeF(mWidth, taskPrintHeight);
-                newClip = new RectangleF(startPoint.X, startPoint.Y, mWidth, (float)HeaderHeight);
+                newClip = new RectangleF(startPoint.X, startPoint.Y, mWidth, HeaderHeight);
                 g.SetClip(newClip);
                 if (mPrintHead == null)
                 {
@@ -681,7 +681,7 @@ namespace AlveTra.Gantt_Chart
                 mTimescale.BottomTier.Count == mTimescale.MiddleTier.Count, 100);
 
             int DateFormat = Global.app.OptionsViewDate.Default;
-            float unitSize = GanttUnit.GetUnitSize(mTimescale, mFile.DatePattern, (int)(100), false, -1);
+            float unitSize = GanttUnit.GetUnitSize(mTimescale, mFile.DatePattern, 100, false, -1);
             foreach (Task xTask in AllTasks)
             {
                 i++;
@@ -723,7 +723,6 @@ namespace AlveTra.Gantt_Chart
 
             float mUnitSize, x;
             float y;
-            int mDateFormat = mView.GLayout.DateFormatType == 255 ? Global.app.OptionsViewDate.Default : mView.GLayout.DateFormatType;
 
             float areaWidth = AreaSize.Width;
             float areaHeight = AreaSize.Height;
@@ -732,7 +731,6 @@ namespace AlveTra.Gantt_Chart
 
             bool IsBlank = true;
             var clipRect = new RectangleF(mPoint, AreaSize);
-            PseudoDrawing.SolidBrush backBrush = new PseudoDrawing.SolidBrush(PseudoDrawing.XPTheme.SystemColors_CellBackground);
 
 
             mUnitSize = GanttUnit.GetStep(
@@ -750,7 +748,6 @@ namespace AlveTra.Gantt_Chart
                 mView.MinRowHeight = 18;
             }
 
-            float unitSize = Math.Min(mUnitSize, GanttUnit.GetUnitSize(mTimescale, mFile.DatePattern, xZoom, false, -1));
 
             PseudoDrawing.Pen p = new PseudoDrawing.Pen(PseudoDrawing.Color.Transparent);
             // Sub-rows per task are the bar rows plus the text-above and text-below rows flagged
@@ -922,7 +919,6 @@ namespace AlveTra.Gantt_Chart
 
             float mUnitSize, x;
             float y;
-            int mDateFormat = mView.GLayout.DateFormatType == 255 ? Global.app.OptionsViewDate.Default : mView.GLayout.DateFormatType;
 
             PseudoDrawing.Pen p = new PseudoDrawing.Pen(PseudoDrawing.Color.Transparent, lineWidth);
             float areaWidth = AreaSize.Width;
@@ -934,7 +930,6 @@ namespace AlveTra.Gantt_Chart
             p.Width = lineWidth;
             bool IsBlank = true;
             var clipRect = new RectangleF(mPoint, AreaSize);
-            PseudoDrawing.SolidBrush backBrush = new PseudoDrawing.SolidBrush(PseudoDrawing.XPTheme.SystemColors_CellBackground);
 
 
             mUnitSize = GanttUnit.GetStep(
@@ -950,7 +945,6 @@ namespace AlveTra.Gantt_Chart
                 mView.MinRowHeight = 18;
             }
 
-            float unitSize = Math.Min(mUnitSize, GanttUnit.GetUnitSize(mTimescale, mFile.DatePattern, xZoom, false, -1));
 
             int visibleRows = mView.BarRows;
             for (int i1 = 0; i1 < mView.BarRows; i1++)
@@ -1056,7 +1050,7 @@ namespace AlveTra.Gantt_Chart
                     // The offset is one bar row plus its text rows, so each separator lands below
                     // a full bar row with its texts.
                     nextTimelineLine += (mView.TextTop[ii-1] + mView.TextBottom[ii-1] + 1) * mTaskHeight;
-                    g.DrawLine(p, (float)0, nextTimelineLine, areaWidth, nextTimelineLine);
+                    g.DrawLine(p, 0, nextTimelineLine, areaWidth, nextTimelineLine);
                 }
                 nextTimelineLine = rowStart + rr.Height;
             }
@@ -1327,14 +1321,14 @@ namespace AlveTra.Gantt_Chart
                                     PseudoDrawing.PointF xmPoint;
                                     // A bar starting before the visible date is clamped to the
                                     // left edge.
-                                    var startTime = mSDate > (DateTime)t.Start ? mSDate : (DateTime)t.Start;
+                                    var startTime = mSDate > t.Start ? mSDate : t.Start;
                                     if (startTime.Ticks - mSDate.Ticks == 0)
                                     {
                                         x = 0;
                                     }
                                     else
                                     {
-                                        var daySpan = ((DateTime) t.Start - mSDate).TotalDays;
+                                        var daySpan = (t.Start - mSDate).TotalDays;
                                         x = (int)(((startTime.Ticks - mSDate.Ticks) / 864000000000.0f - daySpan) * (float)mUnitSize);
                                     }
                                     x += (float)mPoint.X;
@@ -1859,7 +1853,7 @@ namespace AlveTra.Gantt_Chart
                         // A finish at the default end time rounds up. Zero-length bars and
                         // milestones snap both ends together. For example, with a 20-pixel unit an
                         // end at 45 becomes 60 and a start at 45 becomes 40.
-                        if (mView.GLayout.RoundBars && (int)mTimescale.BottomTier.Units <= 2)
+                        if (mView.GLayout.RoundBars && mTimescale.BottomTier.Units <= (int)TimescaleUnits.Days)
                         {
                             if (mStartX == mEndX || xTask.Milestone.Bool)
                             {
@@ -2193,7 +2187,6 @@ namespace AlveTra.Gantt_Chart
             int mArrowY = 6;
             int ArrowX = 10;
             int ArrowY = 6;
-            int clientWidth = (int)g.VisibleClipBounds.Width;
             int clientHeight = (int)g.VisibleClipBounds.Height;
 
             mUnitSize = GanttUnit.GetStep(
@@ -2309,11 +2302,11 @@ namespace AlveTra.Gantt_Chart
                                 }
                                 if (startD == h && (((XXTask.LinkRow.Contains(mView.Name) ? (int)XXTask.LinkRow[mView.Name] : 0) == j)))
                                 {
-                                    SecondK = (int)(mHeight);
+                                    SecondK = mHeight;
                                 }
                                 if (endD == h && (((XXTask.LinkRow.Contains(mView.Name) ? (int)XXTask.LinkRow[mView.Name] : 0) == j)))
                                 {
-                                    endy = (int)(mHeight);
+                                    endy = mHeight;
                                 }
                                 mHeight += mRowHeight;
                                 if (j < 4 && mView.TextBottom[j] == 1)
@@ -2344,7 +2337,7 @@ namespace AlveTra.Gantt_Chart
                         mAmendLinkLine = (int)xTask.Metrics.ShapeMiddle[mView.Name];
                     }
                     start = preshiftFirst * ArrowY * -1 + (int)((xTask.Start.Ticks - mSDate.Ticks) / 864000000000.0f * (float)mUnitSize);
-                    end = (int)mSuccShiftStart * ArrowY + (int)((xTask.Finish.Ticks - mSDate.Ticks) / 864000000000.0f * (float)mUnitSize);
+                    end = mSuccShiftStart * ArrowY + (int)((xTask.Finish.Ticks - mSDate.Ticks) / 864000000000.0f * (float)mUnitSize);
                     FirstK = preshiftFirst * ArrowY * -1 + (int)((X.Start.Ticks - mSDate.Ticks) / 864000000000.0f * (float)mUnitSize);
                     FinishK = mSuccShiftStart * ArrowY + (int)((X.Finish.Ticks - mSDate.Ticks) / 864000000000.0f * (float)mUnitSize);
                     if ((mAmendLinkLine == 0) && (mSuccShiftStart == 0))
@@ -2563,7 +2556,6 @@ namespace AlveTra.Gantt_Chart
                             PseudoDrawing.PointF pnt = new PseudoDrawing.PointF(0, 0);
 
                             int unscaledTaskHeight = Math.Max(mView.MinRowHeight, mView.GLayout.BarHeight);
-                            int HeightPerLine = unscaledTaskHeight * Zoom.Y / 100;
 
                             pnt.X = t.DrawOffset.X;
                             pnt.Y = t.DrawOffset.Y;
@@ -2631,7 +2623,6 @@ namespace AlveTra.Gantt_Chart
                 throw new Exception("Gantt.NumberOfRowsForRowChanged: RowRealIndex=" + RowRealIndex
                     + "  mCollapsed.Length=" + mCollapsed.Length);
             }
-            Collaps mCollaps = mCollapsed[RowRealIndex];
             {
                 int index = RowRealIndex;
                 if (!(0 <= index && index < AllTasks.Count))

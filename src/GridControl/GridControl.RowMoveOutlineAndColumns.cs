@@ -271,10 +271,10 @@ namespace AlveTra.GridControl
                         Task task = (Task)o;
                         if (task.IsNull)
                             continue;
-                        if ((DateTime)task.Start < start)
-                            start = (DateTime)task.Start;
-                        if ((DateTime)task.Finish > finish)
-                            finish = (DateTime)task.Finish;
+                        if (task.Start < start)
+                            start = task.Start;
+                        if (task.Finish > finish)
+                            finish = task.Finish;
                         if (ConsiderBarText && timescale != null)
                         {
                             // lpixelstep is pixels per day of the bottom tier. For example, a 40
@@ -305,10 +305,10 @@ namespace AlveTra.GridControl
                     if (o is ResourceAssignment)
                     {
                         var a = (ResourceAssignment)o;
-                        if ((DateTime)a.Start < start)
-                            start = (DateTime)a.Start;
-                        if ((DateTime)a.Finish > finish)
-                            finish = (DateTime)a.Finish;
+                        if (a.Start < start)
+                            start = a.Start;
+                        if (a.Finish > finish)
+                            finish = a.Finish;
                     }
                 }
 
@@ -440,7 +440,7 @@ namespace AlveTra.GridControl
         {
             SelectRows(false);
             // A copy is iterated, because expanding can change SelectedRows.
-            var r = (ArrayList)SelectedRows.Clone();
+            var r = SelectedRows.Clone();
             bool singleRow = r.Count == 1;
             // A single selected row is passed along so the handler can act on that row in
             // particular.
@@ -525,7 +525,7 @@ namespace AlveTra.GridControl
                 {
                     // Collaborative edits send only task IDs, without the levels count or the
                     // summary-task check.
-                    CollaborationManager.Instance.Outdent(tasks.Select(t => ((Task)t).UniqueID).ToList());
+                    CollaborationManager.Instance.Outdent(tasks.Select(t => t.UniqueID).ToList());
                 }
                 else
                 {
@@ -605,7 +605,7 @@ namespace AlveTra.GridControl
                 }
                 if (IsCollaborative)
                 {
-                    CollaborationManager.Instance.Indent(tasks.Select(t => ((Task)t).UniqueID).ToList());
+                    CollaborationManager.Instance.Indent(tasks.Select(t => t.UniqueID).ToList());
                 }
                 else
                 {

@@ -639,7 +639,7 @@ namespace AlveTra.GridControl
         private void SelectColumns(bool DoInvalidate)
         {
             // SelectColumns and SelectRows walk a copy of the selected cells.
-            ArrayList sel = (ArrayList)SelectedCells.Clone();
+            ArrayList sel = SelectedCells.Clone();
 
             foreach (TCell mCell in sel)
             {
@@ -660,7 +660,7 @@ namespace AlveTra.GridControl
 
         private void SelectRows( bool DoInvalidate)
         {
-            ArrayList sel = (ArrayList)SelectedCells.Clone();
+            ArrayList sel = SelectedCells.Clone();
 
             foreach (TCell c in sel)
             {

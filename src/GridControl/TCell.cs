@@ -364,7 +364,7 @@ namespace AlveTra.GridControl
 
         public void Draw(Graphics g, int x, int y, Pen vPen, Pen hPen, bool useIndent, bool usePlusMinus, Pen titleHPen, Pen titleVPen, Pen pageBreakPen)
         {
-            Draw(g, (float)x, y, false, 100, 100, vPen, hPen, useIndent, usePlusMinus, titleHPen, titleVPen, pageBreakPen);
+            Draw(g, x, y, false, 100, 100, vPen, hPen, useIndent, usePlusMinus, titleHPen, titleVPen, pageBreakPen);
         }
 
         public void Draw(Graphics g, float x, float y, bool print, int xZoom, int yZoom)

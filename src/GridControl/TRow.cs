@@ -582,7 +582,7 @@ namespace AlveTra.GridControl
             ParentGrid = grid;
             ParentGrid.ScreenType = ScreenType;
             mColumns = _Columns;
-            IEnumerable<Object> lstColumns = mColumns.GetList(); ;
+            IEnumerable<Object> lstColumns = mColumns.GetList();
             TRow row = null;
             if (ScreenType == Velvario.MPPPCL.Mpp.ScreenTypes.AssignmentSplit)
             {

@@ -74,7 +74,7 @@ namespace AlveTra.Main
             var host = Host;
             if (host == null || !host.IsHandleCreated)
                 return;
-            host.BeginInvoke((Action)(() =>
+            host.BeginInvoke(() =>
             {
                 if (attached && button.Parent == null)
                     host.Controls.Add(button);
@@ -82,7 +82,7 @@ namespace AlveTra.Main
                     host.Controls.Remove(button);
                 button.Location = location;
                 button.Visible = visible && attached;
-            }));
+            });
         }
 
         ColumnAutoFilter Filter

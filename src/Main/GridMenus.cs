@@ -24,7 +24,7 @@ namespace AlveTra.Main
                     return;
                 }
                 open = menu;
-                menu.Closed += (s, e) => host.BeginInvoke((Action)menu.Dispose);
+                menu.Closed += (s, e) => host.BeginInvoke(menu.Dispose);
                 menu.Show(host, host.PointToClient(Cursor.Position));
             };
             grid.ShowContextMenuTaskCell = row => show(TaskMenu(grid));

@@ -99,7 +99,7 @@ namespace Velvario.MPPPCL.Mpp
         {
             var assignment = item as ResourceAssignment;
             if (assignment != null)
-                return Passes(ClassType == ClassType.Task ? (object)assignment.Task : assignment.Resource);
+                return Passes(ClassType == ClassType.Task ? assignment.Task : assignment.Resource);
             string text = TextOf(item);
             return text == null || text == SelectedValue;
         }
