@@ -36,8 +36,8 @@ namespace AlveTra.Gantt_Chart
 
         public DrawHeader(ViewData _View, Velvario.MPPPCL.Mpp.Timescale _Timescale,
                           DateTime _Start, DateTime _EarliestStart, DateTime _ProjectFinish,
-                          MPPDatePattern _DatePattern, Panel _Panel, float _Heigth) : base(_View,
-                              _Timescale, _Start, _EarliestStart, _ProjectFinish, _DatePattern, _Panel,_Heigth)
+                          MPPDatePattern _DatePattern, Panel _Panel, float _Height) : base(_View,
+                              _Timescale, _Start, _EarliestStart, _ProjectFinish, _DatePattern, _Panel,_Height)
         {
             mBTipText = new ArrayList();
             mBTipPoint = new ArrayList();

@@ -515,7 +515,7 @@ namespace AlveTra.GridControl
         {
             get
             {
-                bool retVal = TColumns.Where(delegate (TColumn c)
+                return TColumns.Where(delegate (TColumn c)
                 {
                     return c.Fixed == false;		// for non-fixed columns only
                 })
@@ -523,8 +523,6 @@ namespace AlveTra.GridControl
                 {
                     return SelectedColumns.Contains(column);
                 });
-
-                return retVal;
             }
         }
 

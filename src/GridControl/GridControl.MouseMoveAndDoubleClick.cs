@@ -12,9 +12,6 @@ using AlveTra.Screens;
 using AlveTra.Collaborative_Gantt_Chart;
 using System.Linq;
 
-#if !NETFX_CORE
-#endif
-
 namespace AlveTra.GridControl
 {
     public partial class GridControl : UserControl, IDisposable

@@ -218,7 +218,7 @@ namespace CollaborationServer
             try
             {
                 var result = hub.Invoke(connection, (string)call["M"], (JArray)call["A"] ?? new JArray());
-                connection.Send(result == null ? (object)new { I = id } : new { I = id, R = result });
+                connection.Send(result == null ? new { I = id } : new { I = id, R = result });
             }
             catch (Exception e)
             {

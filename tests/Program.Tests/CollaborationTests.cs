@@ -58,7 +58,7 @@ namespace Program.Tests
             var host = new SignalRHost("http://127.0.0.1:18085/", new MppHub(folder, 5));
             new Thread(host.Run) { IsBackground = true }.Start();
 
-            var app = new MainApp(name => name == "Resource Usage" ? (ScreenControl)new SResourceUsage() : new CollaborativeGanttChart());
+            var app = new MainApp(name => name == "Resource Usage" ? new SResourceUsage() : new CollaborativeGanttChart());
             AlveTra.GridControl.TColumn.ColumnImages = new AlveTra.PseudoDrawing.ImageList();
             var file = new MPPFile();
             app.OpenFile(file, "Gantt Chart");

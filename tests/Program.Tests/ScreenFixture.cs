@@ -19,7 +19,7 @@ namespace Program.Tests
     {
         public ScreenFixture(DateTime start)
         {
-            App = new MainApp(name => name == "Resource Usage" ? (ScreenControl)new SResourceUsage() : new SGanttChart());
+            App = new MainApp(name => name == "Resource Usage" ? new SResourceUsage() : new SGanttChart());
             AlveTra.GridControl.TColumn.ColumnImages = new ImageList();
             AlveTra.GridControl.TColumn.ColumnImages.Images.Add(new Bitmap(12, 12));
             File = new MPPFile(start);
