@@ -120,6 +120,7 @@ namespace AlveTra.Main
             var screen = Global.app.upperView;
             screen.View.Fill(screen.File, screen.View.Name);
             screen.RefreshScreen(true);
+            screen.ScrollVTo(0);
         }
 
         /// <summary>
@@ -133,6 +134,7 @@ namespace AlveTra.Main
                     filter.SelectedValue = null;
             screen.View.Fill(screen.File, screen.View.Name);
             screen.RefreshScreen(true);
+            screen.ScrollVTo(0);
         }
 
         void ShowValues()

@@ -31,9 +31,12 @@ namespace Program.Tests
             var filter = (ColumnAutoFilter)f.Screen.View.AutoFilter.Columns[(int)MppTask.FieldType.Name];
             Assert.Equal(new[] { "(All)", "A", "B" }, AutoFilterButton.Values(f.File, filter));
 
+            f.Screen.vScrollBar.PerformScroll(2);
             AutoFilterButton.Choose(filter, "A");
 
             Assert.Equal(new[] { "A", "A" }, Shown());
+            Assert.Equal(0, f.Grid.vScrollBar_Value);
+            Assert.Equal(0, f.Screen.ganttControl.gantt.vScroll);
             Assert.Equal(3, f.Screen.ganttControl.gantt.AllTasks.Count);
             AutoFilterButton.Choose((ColumnAutoFilter)f.Screen.View.AutoFilter.Columns[(int)MppTask.FieldType.Name], "(All)");
             Assert.Equal(new[] { "A", "B", "A" }, Shown());

@@ -48,6 +48,15 @@ namespace Program.Tests
             var b = (Task)f.File.TasksIDs[2];
             Assert.Equal(2, chart.gantt.allRelations.Count);
             Assert.True(b.DrawStart > ((Task)f.File.TasksIDs[1]).DrawStart);
+
+            for (int i = 4; i <= 45; i++)
+                f.File.Views[0].InsertTask(99).SetField((int)MppTask.FieldType.Name, "T" + i);
+            f.Screen.RefreshScreen(true);
+            f.Screen.vScrollBar.PerformScroll(35);
+            f.Focus(39, 2);
+            f.Press(Keys.Insert);
+            Assert.Equal(35, f.Grid.vScrollBar_Value);
+            Assert.Equal(35, chart.gantt.vScroll);
         }
 
         [Fact]
