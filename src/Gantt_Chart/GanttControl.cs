@@ -38,7 +38,7 @@ namespace AlveTra.Gantt_Chart
             this.screen = screen;
             var view = screen.View;
             gantt?.Dispose();
-            gantt = new Gantt(file, view, panelTasks, screen.AllTasks, screen) { linkedGrid = screen.gridControl, vScroll = screen.VScrollBarValue };
+            gantt = new Gantt(file, view, panelTasks, screen.AllTasks, screen) { linkedGrid = screen.gridControl, vScroll = screen.gridControl.vScrollBar_Value_Real };
             header = new DrawHeader(view, gantt.mTimescale, gantt.mDate, file.EarliestStart, file.ProjectHeader.FinishDate, file.DatePattern, null, gantt.mTimescale.Height);
             Layout();
             ScrollToCell(hScrollBar.Value);

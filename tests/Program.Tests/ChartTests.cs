@@ -57,6 +57,9 @@ namespace Program.Tests
             f.Press(Keys.Insert);
             Assert.Equal(35, f.Grid.vScrollBar_Value);
             Assert.Equal(35, chart.gantt.vScroll);
+            f.App.SwitchToView("Resource Usage");
+            f.App.SwitchToView("Gantt Chart");
+            Assert.Equal(f.Grid.vScrollBar_Value_Real, chart.gantt.vScroll);
         }
 
         [Fact]
